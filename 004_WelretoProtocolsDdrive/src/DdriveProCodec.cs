@@ -1,0 +1,37 @@
+namespace Welreto.Protocols.Ddrive
+{
+    /// <summary>
+    /// Slot limits for the Pro variant; these differ from the ones in DdriveCodec.
+    /// </summary>
+    public static class DdriveProCodec
+    {
+        // [ const
+
+        public const byte SlotMaximum =
+            (byte)2;
+
+        public const byte ExtendedSlotMaximum =
+            (byte)8;
+
+        public const byte SlotMinimum =
+            (byte)0;
+
+        public const float FilterMin = 
+            0;
+
+        /// <summary>
+        /// Range limits for the filter value.
+        /// </summary>
+        public const float FilterMax = 
+            20000;
+
+        // ] const
+
+
+        public static int SlotCount
+        {
+            // Slots run from SlotMinimum to SlotMaximum inclusive, which gives 3 slots.
+            get { return (int)SlotMaximum + 1; }
+        }
+    }
+}
