@@ -188,7 +188,7 @@ namespace Welreto.Protocols.Nv40Single
 
 		/// \var TextEncoding
 		/// \brief Constant named "TextEncoding".
-		public static readonly Encoding TextEncoding = Encoding.GetEncoding(1252);
+		public static readonly Encoding TextEncoding = CodePagesEncodingProvider.Instance.GetEncoding(1252);
 
 		/// \var UIntStyles
 		/// \brief Constant named "UIntStyles".

@@ -80,7 +80,7 @@ namespace Welreto.Ftd2xx
             {
                 // A snapshot of the flags at list time; the port may have been opened or closed
                 // since.
-                return !(0 == ((uint)this._infoStates & (uint)Ftd2xxInfoStates.DeviceIsOpen));
+                return !(0 == ((uint)this._infoStates & (uint)Ftd2xxInfoStates.PortIsOpen));
             }
         }
 

@@ -55,7 +55,7 @@ namespace Welreto.Protocols.Ddrive
          DdriveStatusBits statusBits;
 
          GetStatusBits(out statusBits);
-         active = (0 != (statusBits & DdriveStatusBits.FanIsActive));
+         active = (0 != (statusBits & DdriveStatusBits.FanActive));
       }
 
       public void GetFilterParameters(out int notchFrequency, out int notchBandWidth, out int lowPassFrequency)
@@ -205,7 +205,7 @@ namespace Welreto.Protocols.Ddrive
          // finish.
          var timeout = DdriveCommon.CommandResponseTimeout + DdriveCommon.CommandStartTimeout;
          // Returns once the device signals Xon, meaning it is ready for new commands.
-         ReceiveUntil(ControlByte.Device.Xon, timeout);
+         ReceiveUntil(DdriveCodec.XOnByte, timeout);
       }
 
       public void SetActuatorFormattingOnStartUp(bool formattingOnStartUp)

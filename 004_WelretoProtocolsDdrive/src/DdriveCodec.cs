@@ -100,7 +100,7 @@ namespace Welreto.Protocols.Ddrive
         /// received data match the decoded text.
         /// </summary>
         public static readonly Encoding TextEncoding =
-            Encoding.GetEncoding(1252); // win-1252
+            CodePagesEncodingProvider.Instance.GetEncoding(1252); // win-1252
 
         public static string BuildBoolean(bool value)
         {

@@ -2,7 +2,6 @@
 
 using System;
 
-using Welreto.Common;
 
 #endregion Using Directives
 

@@ -306,7 +306,7 @@ namespace Welreto.Protocols.Ddrive
 
         protected bool IsXonXoff()
         {
-            if (this.Connection.Configuration.FlowControl == SerialFlowControls.XonXoff)
+            if (this.Connection.Configuration.FlowControl == SerialFlowControls.XOnXOff)
             {
                 return true;
             }

@@ -2,7 +2,6 @@
 
 using System.Runtime.InteropServices;
 
-using Welreto.Common;
 
 #endregion Using Directives
 

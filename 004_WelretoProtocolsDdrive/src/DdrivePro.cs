@@ -115,10 +115,10 @@ namespace Welreto.Protocols.Ddrive
         /// </summary>
         /// <param name="connection"><see cref="Welreto.Protocols.Ddrive.SerialConnection"/> to use with this instance </param>
         /// <param name="connTyp">communication SerialPortcom=0, USBcom=1, TCPcom=2</param>
-        protected internal DdrivePro(SerialConnection connection, short connTyp)
+        protected internal DdrivePro(SerialConnection connection, DdriveProControllerCommunicationMedium connTyp)
             : base(connection)
         {
-            _ConnType = connTyp;
+            _ConnType = (short)connTyp;
             Endstring = "\r\n";
         }
 

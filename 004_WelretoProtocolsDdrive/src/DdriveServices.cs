@@ -76,8 +76,9 @@ namespace Welreto.Protocols.Ddrive
 
               ipEndPoint = new IPEndPoint(ipAddress, port);
 
-              // The parsed endpoint is the local binding of the client, not the remote address.
-              tcpClient = new TcpClient(ipEndPoint);
+              // The client connects to the parsed endpoint, the d-Drive Pro's address.
+              tcpClient = new TcpClient();
+              tcpClient.Connect(ipEndPoint);
           }
           catch (ArgumentNullException ex)
           {
@@ -91,7 +92,7 @@ namespace Welreto.Protocols.Ddrive
           {
               throw ex;
           }
-          return ConnectDdrivePro(CreateTcpClientConnection(tcpClient, CreateConfiguration()));
+          return ConnectDdriveProTCP(CreateTcpClientConnection(tcpClient, CreateConfiguration()));
       }
 
       public DdrivePro ConnectDdriveProToVisaSession(string resourceName)
@@ -159,7 +160,7 @@ namespace Welreto.Protocols.Ddrive
          // Every connection built here uses 115200 baud with RTS and Xon/Xoff flow control, which
          // Purge relies on.
          configuration.BaudRate = 115200;
-         configuration.FlowControl = SerialFlowControls.RequestToSendXonOnOff;
+         configuration.FlowControl = SerialFlowControls.RtsCts | SerialFlowControls.XOnXOff;
          return configuration;
       }
 

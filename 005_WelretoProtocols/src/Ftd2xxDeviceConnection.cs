@@ -119,7 +119,7 @@ namespace Welreto.Protocols
                 FlowControlMap.Add(SerialFlowControls.RtsCts,
                     Ftd2xxFlowControls.RtsCts);
                 FlowControlMap.Add(SerialFlowControls.XOnXOff,
-                    Ftd2xxFlowControls.XOnXOff);
+                    Ftd2xxFlowControls.XonXoff);
 
                 foreach (KeyValuePair<SerialFlowControls, Ftd2xxFlowControls> Item
                     in FlowControlMap) {
@@ -176,7 +176,7 @@ namespace Welreto.Protocols
         {
             try {
                 CheckDevice();
-                _device.Purge(Ftd2xxPurgeTargets.Receive);
+                _device.Purge(Ftd2xxPurgeTargets.ReceiveQueue);
             } catch (Ftd2xxStatusException ex) {
                 throw BuildIOException(ex);
             } catch (DllNotFoundException ex) {
@@ -192,7 +192,7 @@ namespace Welreto.Protocols
         {
             try {
                 CheckDevice();
-                _device.Purge(Ftd2xxPurgeTargets.Transmit);
+                _device.Purge(Ftd2xxPurgeTargets.TransmitQueue);
             } catch (Ftd2xxStatusException ex) {
                 throw BuildIOException(ex);
             } catch (DllNotFoundException ex) {

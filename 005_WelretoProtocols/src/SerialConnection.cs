@@ -10,6 +10,7 @@ namespace Welreto.Protocols
     public abstract class SerialConnection : IDisposable
     {
         private int _readTimeoutInMilliseconds;
+        private SerialConfiguration _configuration;
 
         public abstract int CountBytesToRead();
         public abstract void DiscardInputBuffer();
@@ -26,6 +27,14 @@ namespace Welreto.Protocols
             get { return _readTimeoutInMilliseconds; }
         }
 
+        /// <summary>
+        /// The configuration last passed to Configure, or null until Configure runs.
+        /// </summary>
+        public SerialConfiguration Configuration
+        {
+            get { return _configuration; }
+        }
+
         public virtual void Configure(SerialConfiguration configuration)
         {
             if (configuration == null) {
@@ -35,6 +44,7 @@ namespace Welreto.Protocols
             // This is stored before the derived class applies anything. If the transport later
             // rejects the configuration, this value still changes.
             _readTimeoutInMilliseconds = configuration.ReadTimeout;
+            _configuration = configuration;
         }
 
         public void Dispose()

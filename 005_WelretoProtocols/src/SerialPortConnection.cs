@@ -246,7 +246,7 @@ namespace Welreto.Protocols
             {
                 throw BuildIOException(e);
             }
-            catch (System.ServiceProcess.TimeoutException e)
+            catch (System.TimeoutException e)
             {
                 throw new TimeoutException(string.Empty, e);
             }

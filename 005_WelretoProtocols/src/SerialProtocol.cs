@@ -135,6 +135,27 @@ namespace Welreto.Protocols
             return Response.ToArray();
         }
 
+        /// <summary>
+        /// Returns the bytes that arrive within timeout, possibly none. It does not throw when
+        /// nothing arrives.
+        /// </summary>
+        protected byte[] Receive(TimeSpan timeout)
+        {
+            Stopwatch StopWatch = Stopwatch.StartNew();
+            int Count = Connection.CountBytesToRead();
+
+            while ((Count == 0) && (StopWatch.Elapsed < timeout)) {
+                System.Threading.Thread.Sleep(1);
+                Count = Connection.CountBytesToRead();
+            }
+
+            byte[] Data = new byte[Count];
+
+            Connection.Read(Data);
+
+            return Data;
+        }
+
         ~SerialProtocol()
         {
             Dispose(false);

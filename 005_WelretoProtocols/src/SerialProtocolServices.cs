@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.IO.Ports;
+using System.Net.Sockets;
 
 namespace Welreto.Protocols
 {
@@ -81,6 +82,41 @@ namespace Welreto.Protocols
             }
 
             return Connection;
+        }
+
+        /// <summary>
+        /// Connects a new client to host and port before Configure runs.
+        /// </summary>
+        public TcpClientConnection CreateTcpClientConnection(string hostName, int port,
+            SerialConfiguration configuration)
+        {
+            TcpClient Client;
+
+            try {
+                Client = new TcpClient(hostName, port);
+            } catch (SocketException ex) {
+                throw BuildIOException(ex);
+            }
+
+            return CreateTcpClientConnection(Client, configuration);
+        }
+
+        /// <summary>
+        /// Wraps the connected client that it is handed.
+        /// </summary>
+        public TcpClientConnection CreateTcpClientConnection(TcpClient client,
+            SerialConfiguration configuration)
+        {
+            if (client == null) {
+                throw new ArgumentNullException("client");
+            }
+
+            try {
+                return new TcpClientConnection(client, configuration);
+            } catch (Exception) {
+                client.Dispose();
+                throw;
+            }
         }
 
         public VisaSessionConnection CreateVisaSessionConnection(string resourceName,

@@ -54,6 +54,11 @@ namespace Welreto.Protocols
                 Dictionary<SerialFlowControls, Visa.VisaSerialFlowControls> FlowControlMap =
                     new Dictionary<SerialFlowControls, Visa.VisaSerialFlowControls>();
 
+                FlowControlMap.Add(SerialFlowControls.None, Visa.VisaSerialFlowControls.None);
+                FlowControlMap.Add(SerialFlowControls.XOnXOff, Visa.VisaSerialFlowControls.XOnXOff);
+                FlowControlMap.Add(SerialFlowControls.RtsCts, Visa.VisaSerialFlowControls.RtsCts);
+                FlowControlMap.Add(SerialFlowControls.DtrDsr, Visa.VisaSerialFlowControls.DtrDsr);
+
                 foreach (KeyValuePair<SerialFlowControls, Visa.VisaSerialFlowControls> Item in
                     FlowControlMap) {
                     if ((configuration.FlowControl & Item.Key) != 0) {

@@ -1,0 +1,9 @@
+namespace Welreto.Visa
+{
+    /// <summary>
+    /// Event types passed to the VISA event procedures.
+    /// </summary>
+    public enum VisaEventTypes : uint
+    {
+    }
+}
