@@ -90,10 +90,8 @@ namespace Welreto.Protocols
         /// </summary>
         public override void Read(byte[] buffer, int offset, int count)
         {
-            try
+            Transfer(() =>
             {
-                CheckClient();
-
                 int readed = 0;
                 while (readed < count)
                 {
@@ -105,41 +103,12 @@ namespace Welreto.Protocols
 
                     readed += received;
                 }
-            }
-            catch (SocketException e)
-            {
-                throw TranslateSocketException(e);
-            }
-            catch (ObjectDisposedException e)
-            {
-                throw BuildIOException(e);
-            }
-            catch (InvalidOperationException e)
-            {
-                throw BuildIOException(e);
-            }
+            });
         }
 
         public override void Write(byte[] buffer, int offset, int count)
         {
-            try
-            {
-                CheckClient();
-
-                _client.Client.Send(buffer, offset, count, SocketFlags.None);
-            }
-            catch (SocketException e)
-            {
-                throw TranslateSocketException(e);
-            }
-            catch (ObjectDisposedException e)
-            {
-                throw BuildIOException(e);
-            }
-            catch (InvalidOperationException e)
-            {
-                throw BuildIOException(e);
-            }
+            Transfer(() => _client.Client.Send(buffer, offset, count, SocketFlags.None));
         }
 
         protected override void Dispose(bool disposing)
@@ -161,14 +130,35 @@ namespace Welreto.Protocols
             }
         }
 
-        private Exception TranslateSocketException(SocketException e)
+        /// <summary>
+        /// Runs one socket transfer: a socket timeout becomes TimeoutException, any other fault an
+        /// IOException.
+        /// </summary>
+        private void Transfer(Action transfer)
         {
-            if (e.SocketErrorCode == SocketError.TimedOut)
+            try
             {
-                return new TimeoutException(string.Empty, e);
-            }
+                CheckClient();
 
-            return BuildIOException(e);
+                transfer();
+            }
+            catch (SocketException e)
+            {
+                if (e.SocketErrorCode == SocketError.TimedOut)
+                {
+                    throw new TimeoutException(string.Empty, e);
+                }
+
+                throw BuildIOException(e);
+            }
+            catch (ObjectDisposedException e)
+            {
+                throw BuildIOException(e);
+            }
+            catch (InvalidOperationException e)
+            {
+                throw BuildIOException(e);
+            }
         }
 
         /// <summary>
