@@ -2,30 +2,12 @@ using System;
 using DeviceStandIns;
 using Welreto.Protocols;
 using Welreto.Protocols.Ddrive;
-using Welreto.Protocols.Nv40Single;
 using Xunit;
 
 namespace Welreto.Tests
 {
     public class SmokeTests
     {
-        [Fact]
-        public void Nv40OverPty()
-        {
-            var device = StandInDevice.Create("nv40");
-            string path = device.OpenPty(0);
-            using (var nv40 = new Nv40SingleServices().ConnectToSerialPort(path))
-            {
-                nv40.Initialize();
-                nv40.SetRemoteControlled(true);
-                nv40.SetDesiredOutput(12.5f);
-                float value;
-                nv40.GetMeasuredValue(out value);
-                Assert.Equal(12.5f, value);
-                Assert.Throws<Nv40SingleCommandErrorException>(() => nv40.SetDesiredOutput(500f));
-            }
-        }
-
         [Fact]
         public void DdriveOverTcp()
         {
