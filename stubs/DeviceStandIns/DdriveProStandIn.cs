@@ -47,8 +47,8 @@ namespace DeviceStandIns
             string[] globals = {
                 "s_cmderr", "1,1,1", "s_error", "0,0,0", "s_okmsg", "0,0,0", "s_prompt", "0,0,0", "s_status", "0,0,0",
                 "serno", "4711", "ipaddr", "127.0.0.1", "submask", "255.0.0.0", "gwaddr", "0.0.0.0", "hostname", "ddrivepro",
-                "macaddr", "00:00:00:00:00:00", "port", "5001", "dhcp", "0", "calfor", "0", "calreq", "0", "calsend", "0",
-                "setg", "0", "apon", "0", "ssedh", "0", "mtime", "0", "dprp", "0", "recast", "0", "recstr", "1",
+                "macaddr", "00:00:00:00:00:00", "port", "5001", "dhcp", "0", "calfor", "0", "calreq", "0", "calsend", "0", "config", "0",
+                "setg", "0", "apon", "0", "ssedh", "0", "mtime", "0", "dprp", "0,0", "recast", "0", "recstr", "1", "error", "0",
                 "recsrc3", "0,0,0", "recwridx", "0", "date", "24.12.2026", "time", "12:00:00",
                 "datetime", "24.12.2026,12:00:00", "rgver", "3" };
             for (int i = 0; i < globals.Length; i += 2) _values[globals[i]] = globals[i + 1];
@@ -71,12 +71,20 @@ namespace DeviceStandIns
             if (id == "status" && parts.Length == 1) return "status," + _status.ToString(Invariant) + "\r\n" + Ok(medium);
             if (System.Array.IndexOf(ControllerIds, id) >= 0 && parts.Length == 2) return Controller(id, parts[1]) + Ok(medium);
             if (Actions.Contains(id)) return Ok(medium);
+            if (id == "recrd" && _values.ContainsKey("pos," + parts[1])) return Recorded(parts, medium);
+            if (id == "dprp" && parts.Length == 3)
+            {
+                int flags = int.Parse(_values["dprp"].Split(',')[1], Invariant), mask = parts[1] == "3" ? 7 : 1 << int.Parse(parts[1], Invariant);
+                flags = parts[2] == "1" ? flags | mask : flags & ~mask;
+                _values["dprp"] = (flags != 0 ? "1," : "0,") + flags;
+                return Ok(medium);
+            }
             if (ChannelIds.Contains(id) || id.EndsWith("3") && ChannelIds.Contains(id.Substring(0, id.Length - 1)))
             {
                 if (id.EndsWith("3") && parts.Length == 1) return id + "," + Value(id, "0") + "," + Value(id, "1") + ",0\r\n" + Ok(medium);
                 if (parts.Length < 2 || !_values.ContainsKey(id + "," + parts[1]))
                 {
-                    return CommandError(medium, "cerror,1," + ChannelError);
+                    return CommandError(medium, "cerror," + ChannelError);
                 }
                 string key = id + "," + parts[1];
                 if (parts.Length == 2) return id + "," + parts[1] + "," + Value(id, parts[1]) + "\r\n" + Ok(medium);
@@ -94,11 +102,21 @@ namespace DeviceStandIns
         {
             string reports = "";
             if (Enabled("s_status", medium)) reports += "status," + _status.ToString(Invariant) + "\r\n";
-            if (_values["dprp"] == "1")
+            int automeasure = int.Parse(_values["dprp"].Split(',')[1], Invariant);
+            for (int channel = 0; channel < 2; channel++)
             {
-                for (int channel = 0; channel < 2; channel++) reports += "pos," + channel + "," + Value("pos", channel.ToString(Invariant)) + "\r\n";
+                if ((automeasure >> channel & 1) != 0) reports += "pos," + channel + "," + Value("pos", channel.ToString(Invariant)) + "\r\n";
             }
             return reports;
+        }
+
+        /// <summary>The data recorder holds the channel's position in each of its samples.</summary>
+        private string Recorded(string[] parts, int medium)
+        {
+            int count = int.Parse(parts.Length > 2 ? parts[2] : _values["reclen," + parts[1]], Invariant);
+            string samples = "";
+            for (int i = 0; i < count; i++) samples += Value("pos", parts[1]) + "\r\n";
+            return samples + Ok(medium);
         }
 
         private string Value(string id, string channel)
@@ -113,7 +131,7 @@ namespace DeviceStandIns
             {
                 case "status": return "status," + controller + "," + (controller == "1" ? "24576" : "1") + "\r\n";
                 case "version": return "version," + controller + ",1." + controller + ".7\r\n";
-                case "vdate": return "vdate," + controller + ",24.12.2026,12:00:00\r\n";
+                case "vdate": return "vdate," + controller + ",12/24/2026,12:00:00\r\n";
                 case "serno": return "serno," + controller + "," + (4711 + int.Parse(controller, Invariant)) + "\r\n";
                 default: return id + "," + controller + ",0\r\n";
             }
