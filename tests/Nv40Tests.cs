@@ -1,4 +1,9 @@
 using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using Welreto.Ftd2xx;
 using Welreto.Protocols;
 using Welreto.Protocols.Nv40Single;
@@ -68,6 +73,46 @@ namespace Welreto.Tests
                 Assert.Equal(Nv40SingleCommandError.RangeViolation, error.CommandError);
                 Assert.Equal(unchecked((int)0x80040007), error.HResult);
                 nv40.SetDesiredOutput(80f);
+            }
+        }
+
+        [Fact]
+        public void InitializeRejectsSilentForeignAndMalformedPrompts()
+        {
+            Assert.Throws<TimeoutException>(() => InitializeAgainst(null));
+            Assert.Contains("identification mismatch", Assert.Throws<IOException>(() => InitializeAgainst("NV2 V4.30>")).Message);
+            Assert.Contains("unknown response", Assert.Throws<IOException>(() => InitializeAgainst("NV1CL V4.3.0>")).Message);
+            Assert.IsType<FormatException>(Assert.Throws<IOException>(() => InitializeAgainst("NV1CL V4.x>")).InnerException);
+        }
+
+        /// <summary>Initializes an NV40/1 whose peer answers every line with prompt, or stays silent.</summary>
+        private void InitializeAgainst(string prompt)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var peer = Task.Run(() =>
+            {
+                using (var client = listener.AcceptTcpClient())
+                {
+                    var stream = client.GetStream();
+                    while (stream.ReadByte() is int b && b >= 0)
+                    {
+                        if (b == '\r' && prompt != null) stream.Write(Encoding.ASCII.GetBytes(prompt));
+                    }
+                }
+            });
+            var configuration = new SerialConfiguration { ReadTimeout = 50 };
+            try
+            {
+                using (var nv40 = _services.Connect(_services.CreateTcpClientConnection("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, configuration)))
+                {
+                    nv40.Initialize();
+                }
+            }
+            finally
+            {
+                listener.Stop();
+                peer.Wait();
             }
         }
     }
