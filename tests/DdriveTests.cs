@@ -281,6 +281,23 @@ namespace Welreto.Tests
         }
 
         [Fact]
+        public void CodecReadsHexAndInvariantNumbersAndRejectsSignsAndOverflow()
+        {
+            Assert.Equal(31, DdriveCodec.ParseUInt16("0x1F"));
+            Assert.Equal(0xABCDu, DdriveCodec.ParseUInt32("0XABCD"));
+            Assert.Equal(1000.5f, DdriveCodec.ParseFloat32("1,000.5"));
+            Assert.Equal(-1500f, DdriveCodec.ParseFloat32("-1.5e3"));
+            Assert.True(DdriveCodec.ParseBoolean("2"));
+            Assert.Throws<FormatException>(() => DdriveCodec.ParseUInt16("+5"));
+            Assert.Throws<FormatException>(() => DdriveCodec.ParseUInt32(" 5"));
+            Assert.Throws<FormatException>(() => DdriveCodec.ParseUInt16("70000"));
+            Assert.Throws<FormatException>(() => DdriveCodec.ParseUInt8("256"));
+            Assert.Throws<FormatException>(() => DdriveCodec.ParseFloat32(null));
+            Assert.Equal("sr,1,0.25\r", DdriveCodec.TextEncoding.GetString(DdriveCodec.BuildCommand("sr", "1", DdriveCodec.BuildFloat32(0.25f))));
+            Assert.Equal(new byte[] { 1, 2, 255 }, new[] { DdriveCodec.MicrosecondsToCycles(0), DdriveCodec.MicrosecondsToCycles(30), DdriveCodec.MicrosecondsToCycles(9999) });
+        }
+
+        [Fact]
         public void AbsentSlotThrowsUnitNotPresent()
         {
             using (var ddrive = Connect())
