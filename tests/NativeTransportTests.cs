@@ -82,6 +82,9 @@ namespace Welreto.Tests
                 connection.Read(new byte[12]);
                 Assert.Throws<TimeoutException>(() => connection.Read(new byte[1]));
             }
+            configuration.DataBits = 6;
+            Assert.Throws<NotSupportedException>(() => services.CreateFtd2xxDeviceConnection(methods[2], configuration));
+            configuration.DataBits = 8;
             configuration.WriteTimeout = 300;
             Assert.Throws<NotSupportedException>(() => services.CreateVisaSessionConnection("ASRL1::INSTR", configuration));
             Assert.Throws<IOException>(() => services.CreateInitializeVisaSession("ASRL9::INSTR"));
