@@ -28,6 +28,11 @@ namespace Welreto.Tests
                 device.OpenBySerialNumber("NV01");
                 device.SetBaudRate(9600);
                 device.SetTimeouts(200, 200);
+                var info = device.GetDeviceInfo();
+                Assert.Equal(new[] { "NV01", "NV40" }, new[] { info.SerialNumber, info.Description });
+                Assert.Equal(Ftd2xxModemStates.ClearToSend | Ftd2xxModemStates.DataSetReady | Ftd2xxModemStates.DataCarrierDetect, device.GetModemStatus());
+                device.SetRequestToSend(false);
+                Assert.Equal(Ftd2xxModemStates.DataSetReady | Ftd2xxModemStates.DataCarrierDetect, device.GetModemStatus());
                 device.Write(Encoding.ASCII.GetBytes("\r"), 0, 1);
                 var prompt = new byte[12];
                 Assert.Equal(12, device.Read(prompt, 0, 12));

@@ -12,6 +12,7 @@
 #define VI_ERROR_RSRC_NFOUND ((int32_t)0xBFFF0011)
 #define VI_ERROR_TMO ((int32_t)0xBFFF0015)
 #define VI_ERROR_NSUP_ATTR ((int32_t)0xBFFF001D)
+#define VI_ERROR_ALLOC ((int32_t)0xBFFF003C)
 #define VI_ERROR_IO ((int32_t)0xBFFF003E)
 #define VI_ATTR_TMO_VALUE 0x3FFF001Au
 #define VI_ATTR_ASRL_AVAIL_NUM 0x3FFF00ACu
@@ -22,7 +23,7 @@
 enum { MAX_RESOURCES = 8, MAX_OBJECTS = 32, KIND_FREE = 0, KIND_MANAGER, KIND_FIND, KIND_SESSION };
 
 struct resource { char name[64]; char address[64]; };
-struct object { int kind; int fd; uint32_t timeout; int next_match; char expression[64]; };
+struct object { int kind; uintptr_t owner; int fd; uint32_t timeout; int next_match; char expression[64]; };
 
 static struct resource resources[MAX_RESOURCES];
 static int resource_count = -1;
@@ -44,13 +45,14 @@ static void load_resources(void)
     free(copy);
 }
 
-/* Handles are 1-based indexes into objects. */
-static uintptr_t new_object(int kind)
+/* Handles are 1-based indexes into objects; a find list or session belongs to its manager. */
+static uintptr_t new_object(int kind, uintptr_t owner)
 {
     for (int i = 0; i < MAX_OBJECTS; i++) {
         if (objects[i].kind == KIND_FREE) {
             memset(&objects[i], 0, sizeof objects[i]);
             objects[i].kind = kind;
+            objects[i].owner = owner;
             objects[i].fd = -1;
             objects[i].timeout = 2000;
             return (uintptr_t)i + 1;
@@ -68,8 +70,8 @@ static struct object *find_object(uintptr_t handle, int kind)
 int32_t viOpenDefaultRM(uintptr_t *manager)
 {
     load_resources();
-    *manager = new_object(KIND_MANAGER);
-    return *manager ? VI_SUCCESS : VI_ERROR_IO;
+    *manager = new_object(KIND_MANAGER, 0);
+    return *manager ? VI_SUCCESS : VI_ERROR_ALLOC;
 }
 
 /* Finds the next resource that matches the VISA expression, where "?*" stands for any text. */
@@ -95,7 +97,8 @@ static int32_t next_match(struct object *list, char *description)
 int32_t viFindRsrc(uintptr_t manager, const char *expression, uintptr_t *list, uint32_t *count, char *description)
 {
     if (find_object(manager, KIND_MANAGER) == NULL) return VI_ERROR_INV_OBJECT;
-    *list = new_object(KIND_FIND);
+    *list = new_object(KIND_FIND, manager);
+    if (*list == 0) return VI_ERROR_ALLOC;
     struct object *found = find_object(*list, KIND_FIND);
     snprintf(found->expression, sizeof found->expression, "%s", expression);
     *count = 0;
@@ -119,7 +122,11 @@ int32_t viOpen(uintptr_t manager, const char *name, uint32_t mode, uint32_t time
         if (strcmp(resources[i].name, name) == 0) {
             int fd = link_connect(resources[i].address);
             if (fd < 0) return VI_ERROR_RSRC_NFOUND;
-            *session = new_object(KIND_SESSION);
+            *session = new_object(KIND_SESSION, manager);
+            if (*session == 0) {
+                close(fd);
+                return VI_ERROR_ALLOC;
+            }
             find_object(*session, KIND_SESSION)->fd = fd;
             return VI_SUCCESS;
         }
@@ -130,6 +137,11 @@ int32_t viOpen(uintptr_t manager, const char *name, uint32_t mode, uint32_t time
 int32_t viClose(uintptr_t handle)
 {
     if (handle == 0 || handle > MAX_OBJECTS || objects[handle - 1].kind == KIND_FREE) return VI_ERROR_INV_OBJECT;
+    if (objects[handle - 1].kind == KIND_MANAGER) {
+        for (uintptr_t i = 1; i <= MAX_OBJECTS; i++) {
+            if (objects[i - 1].kind != KIND_FREE && objects[i - 1].owner == handle) viClose(i);
+        }
+    }
     if (objects[handle - 1].fd >= 0) close(objects[handle - 1].fd);
     objects[handle - 1].kind = KIND_FREE;
     return VI_SUCCESS;
