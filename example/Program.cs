@@ -32,7 +32,7 @@ namespace Example
                     nv40.SetClosedLoopControlled(true);
                     nv40.SetDesiredOutput(Output);
                     nv40.GetMeasuredValue(out value);
-                    Console.WriteLine("measured " + value + ", closed loop True");
+                    Console.WriteLine("measured " + value);
                 }
                 return;
             }

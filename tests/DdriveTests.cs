@@ -103,10 +103,10 @@ namespace Welreto.Tests
                 ddrive.GetStatusBitsChunk(out statusChunk);
                 Assert.Equal(status, statusChunk[0]);
                 Assert.Equal(DdriveStatusBits.None, statusChunk[4]);
-                ddrive.SetDesiredOutput(2, 9f);
+                ddrive.SetDesiredOutput(1, 9f);
                 float[] values;
                 ddrive.GetMeasuredValueChunk(out values);
-                Assert.Equal(0f, values[2]);
+                Assert.Equal(9f, values[1]);
                 DdriveErrors errors;
                 ddrive.GetErrors(0, out errors);
                 Assert.Equal(DdriveErrors.None, errors);

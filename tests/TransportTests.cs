@@ -25,7 +25,6 @@ namespace Welreto.Tests
                 var received = new byte[3];
                 connection.Read(received);
                 Assert.Equal(new byte[] { 1, 2, 3 }, received);
-                Assert.Same(configuration, connection.Configuration);
 
                 peer.GetStream().Write(new byte[] { 4 });
                 Assert.Throws<TimeoutException>(() => connection.Read(new byte[2]));

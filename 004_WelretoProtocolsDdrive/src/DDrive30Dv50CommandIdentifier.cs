@@ -1,6 +1,5 @@
 #region Using Directives
 
-
 #endregion Using Directives
 
 namespace Welreto.Protocols.Ddrive

@@ -2,7 +2,6 @@
 
 using System;
 
-
 #endregion Using Directives
 
 namespace Welreto.Protocols.Ddrive

@@ -1,23 +1,22 @@
+#region Using Directives
+
+using System.Runtime.InteropServices;
+
+#endregion Using Directives
+
 namespace Welreto.Protocols.Ddrive
 {
     /// <summary>
-    /// Medium over which a d-Drive Pro is connected; the value indexes its per-medium settings.
+    /// <para>Enumeration type DdriveProControllerCommunicationMedium</para>
     /// </summary>
+    [ComVisible(true)]
     public enum DdriveProControllerCommunicationMedium : short
     {
         /// <summary>
-        /// RS-232 serial port.
+        /// Medium over which a d-Drive Pro is connected; the value indexes its per-medium settings.
         /// </summary>
-        Serial = 0,
-
-        /// <summary>
-        /// USB virtual serial port.
-        /// </summary>
-        USB = 1,
-
-        /// <summary>
-        /// TCP/IP network.
-        /// </summary>
-        TCP = 2
+        Serial      = 0,
+        USB         = 1,
+        TCP         = 2
     }
 }

@@ -3,7 +3,6 @@
 using System;
 using System.Runtime.InteropServices;
 
-
 #endregion Using Directives
 
 namespace Welreto.Protocols.Ddrive

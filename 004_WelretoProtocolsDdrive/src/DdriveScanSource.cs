@@ -2,7 +2,6 @@
 
 using System.Runtime.InteropServices;
 
-
 #endregion Using Directives
 
 namespace Welreto.Protocols.Ddrive

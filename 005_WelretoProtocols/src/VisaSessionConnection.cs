@@ -54,7 +54,6 @@ namespace Welreto.Protocols
                 Dictionary<SerialFlowControls, Visa.VisaSerialFlowControls> FlowControlMap =
                     new Dictionary<SerialFlowControls, Visa.VisaSerialFlowControls>();
 
-                FlowControlMap.Add(SerialFlowControls.None, Visa.VisaSerialFlowControls.None);
                 FlowControlMap.Add(SerialFlowControls.XOnXOff, Visa.VisaSerialFlowControls.XOnXOff);
                 FlowControlMap.Add(SerialFlowControls.RtsCts, Visa.VisaSerialFlowControls.RtsCts);
                 FlowControlMap.Add(SerialFlowControls.DtrDsr, Visa.VisaSerialFlowControls.DtrDsr);

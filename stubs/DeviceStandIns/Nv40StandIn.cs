@@ -9,7 +9,6 @@ namespace DeviceStandIns
     {
         private float _output;
         private bool _closedLoop;
-        private bool _remote;
 
         protected override string Reply(string line, int medium)
         {
@@ -35,8 +34,7 @@ namespace DeviceStandIns
                     if (value < minimum || value > maximum) return Error(7);
                     _output = value;
                     return "";
-                case "i1": _remote = true; return "";
-                case "i0": _remote = false; return "";
+                case "i1": case "i0": return "";
                 case "cl": _closedLoop = true; return "";
                 case "ol": _closedLoop = false; return "";
                 default: return Error(1);
