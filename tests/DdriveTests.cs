@@ -303,10 +303,10 @@ namespace Welreto.Tests
             using (var ddrive = Connect())
             {
                 float value;
+                ddrive.SetDesiredOutput(4, 1f);
                 Assert.Throws<DdriveUnitNotPresentException>(() => ddrive.GetMeasuredValue(4, out value));
                 Assert.Throws<DdriveUnitNotPresentException>(() => ddrive.SetSlewRate(5, 1f));
                 Assert.Throws<DdriveUnitNotPresentException>(() => ddrive.SetScanning(2, true));
-                Assert.Throws<System.IO.IOException>(() => ddrive.SetDesiredOutput(5, 1f));
             }
         }
 

@@ -21,6 +21,8 @@ namespace DeviceStandIns
         // Queries that answer "XOFF XON" and then the value, as the driver reads them.
         private static readonly HashSet<string> ValueAfterXOn = new HashSet<string> { "rgver", "ktemp", "rohm", "ss", "sct" };
         private static readonly HashSet<string> NeedsActuator = new HashSet<string> { "rohm", "ss", "sct" };
+        // Changes the device acknowledges with an empty reply whatever the slot.
+        private static readonly HashSet<string> AcknowledgedOnAnySlot = new HashSet<string> { "set", "cl", "sstd", "fbreak" };
 
         private readonly Dictionary<string, string>[] _slots = new Dictionary<string, string>[6];
         private bool _statusReports, _measurementReports, _scientific, _serviceMode;
@@ -78,6 +80,7 @@ namespace DeviceStandIns
             if (values == null)
             {
                 if (ValueAfterXOn.Contains(id)) return Frame("");
+                if (AcknowledgedOnAnySlot.Contains(id) && (parts.Length == 3 || id == "sstd" || id == "fbreak")) return Frame("");
                 return Frame(id == "mess" || id == "stat" || id == "?ERR" ? "unit " + slot + " not present\r" : "unit not available\r");
             }
             if (parts.Length == 3)
