@@ -90,7 +90,9 @@ namespace Welreto.Tests
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            var peer = Task.Run(() =>
+            // The peer is not waited for: where it starts only after a silent run, its accept fails
+            // once the listener stops.
+            Task.Run(() =>
             {
                 using (var client = listener.AcceptTcpClient())
                 {
@@ -112,7 +114,6 @@ namespace Welreto.Tests
             finally
             {
                 listener.Stop();
-                peer.Wait();
             }
         }
     }
