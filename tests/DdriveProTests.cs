@@ -109,6 +109,16 @@ namespace Welreto.Tests
                 pro.SetDate(1, 2, 2027);
                 pro.GetDate(out text);
                 Assert.Contains("2027", text);
+                int dspVersion;
+                pro.GetDspVersion(out dspVersion, out text);
+                Assert.Equal(new object[] { 3, "24.12.2026" }, new object[] { dspVersion, text });
+                pro.SetSoftstart(true);
+                pro.GetSoftstart(out on);
+                Assert.True(on);
+                float percent;
+                pro.SetDesiredOutput(0, 7.5f);
+                pro.GetMeasurementPercent(0, out percent);
+                Assert.Equal(50f, percent);
             }
         }
 
@@ -136,6 +146,10 @@ namespace Welreto.Tests
                 pro.SetGenerator(0, DdriveGenerator.Triangle);
                 pro.GetGenerator(0, out generator);
                 Assert.Equal(DdriveGenerator.Triangle, generator);
+                bool run1, run2, run3;
+                pro.SetRunGenerator(true, false, true);
+                pro.GetRunGenerator(out run1, out run2, out run3);
+                Assert.Equal(new[] { true, false, true }, new[] { run1, run2, run3 });
                 DdriveTriggerEdges edges;
                 pro.SetTriggerEdges(0, DdriveTriggerEdges.Falling);
                 pro.GetTriggerEdges(0, out edges);
@@ -146,7 +160,6 @@ namespace Welreto.Tests
                 pro.GetTriggerParameters(0, out triggerStart, out triggerEnd, out interval, out length);
                 Assert.Equal(new[] { 1f, 9f, 0.5f, 20f }, new[] { triggerStart, triggerEnd, interval, length });
 
-                pro.SetPropOKCommand(false, false, true);
                 pro.SetDesiredOutput(0, 6f);
                 pro.SeDatarecorderLength(0, 3);
                 uint recorderLength;
@@ -154,7 +167,15 @@ namespace Welreto.Tests
                 Assert.Equal(3u, recorderLength);
                 pro.StartDatarecorder();
                 pro.StopDatarecorder();
+                uint index1, index2, index3;
+                pro.SetDatarecorderReadIndex(5, 6, 7);
+                pro.GetDatarecorderReadIndex(out index1, out index2, out index3);
+                Assert.Equal(new[] { 5u, 6u, 7u }, new[] { index1, index2, index3 });
                 float[] recorded;
+                // With OK messages off the read ends when no more samples come; with them on, at OK.
+                pro.GetDatarecorderReadChannel(0, out recorded, 3);
+                Assert.Equal(new[] { 6f, 6f, 6f }, recorded);
+                pro.SetPropOKCommand(false, false, true);
                 pro.GetDatarecorderReadChannel(0, out recorded, 3);
                 Assert.Equal(new[] { 6f, 6f, 6f }, recorded);
             }
@@ -168,6 +189,9 @@ namespace Welreto.Tests
                 pro.SetPropCommandError(false, false, true);
                 var error = Assert.Throws<DdriveProCommandErrorException>(() => pro.SetClosedLoopControlled(2, true));
                 Assert.Equal(0x400u, error.Error);
+                uint lastError;
+                pro.GetCError(out lastError);
+                Assert.Equal(0x400u, lastError);
                 var observer = new ProObserver();
                 pro.AttachProReportsObserver(observer);
                 pro.SetDesiredOutput(1, 2.5f);

@@ -1084,8 +1084,9 @@ namespace Welreto.Protocols.Ddrive
 
                 string line;
 
-                // Collects one float per line until OK arrives or one second has passed, whichever
-                // comes first. Lines containing a comma are skipped as reports.
+                // Collects one float per line until OK arrives, no line arrives in time or one
+                // second has passed, whichever comes first. Lines containing a comma are skipped
+                // as reports.
                 do
                 {
                     // CRLF and a lone CR are both stripped, because ReceiveLine may return either
@@ -1100,7 +1101,7 @@ namespace Welreto.Protocols.Ddrive
                         line = line.Substring(0, line.Length - 1);
                     }
                    
-                    if (TryMatchCommandOK(line)) { break; }
+                    if (line.Length == 0 || TryMatchCommandOK(line)) { break; }
 
                     string[] parts = line.Split(new string[] { "," }, StringSplitOptions.None);
 
@@ -1155,7 +1156,7 @@ namespace Welreto.Protocols.Ddrive
                     {
                         line = line.Substring(0, line.Length - 1);
                     }
-                    if (TryMatchCommandOK(line)) { break; }
+                    if (line.Length == 0 || TryMatchCommandOK(line)) { break; }
 
                     string[] parts = line.Split(new string[] { "," }, StringSplitOptions.None);
 

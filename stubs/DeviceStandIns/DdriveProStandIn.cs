@@ -1,7 +1,7 @@
 // Stand-in for the d-Drive Pro: CRLF lines. Channels 0 and 1 are equipped, channel 2 is not.
 // Queries answer "<id>[,<channel>],<value>", setters store their value; "OK" follows each
 // command on the media whose OK messages are on ("s_okmsg"), a rejected command answers
-// "cerror,<bits>" where command errors are on ("s_cmderr"), and "status"/"pos" reports go out
+// "cerror,<bits>" where command errors are on ("s_cmderr") and keeps its bits for "cerror", and "status"/"pos" reports go out
 // where status reports ("s_status") or position reports ("dprp") are on.
 using System.Collections.Generic;
 using System.Globalization;
@@ -16,12 +16,12 @@ namespace DeviceStandIns
         private static readonly HashSet<string> ChannelIds = new HashSet<string>((
             "ac_coor ac_dclma ac_dclmi ac_dolma ac_dolmi ac_meas ac_mode ac_serno ac_ucl ac_uol ac_des cl fenable ganoi " +
             "garec garun gasin gaswe gatri gcarb gcrec gcsin gcswe gctri gcvec gearb geswe gfkt gfrec gfsin gftri gmswe " +
-            "gnswe goarb gonoi gorec gosin goswe gotri grrec grsin grtri grun gsarb gsrec gsswe gstri gtarb gtswe kd ki kp " +
-            "lpf lpon mess mod modon monsrc mov notchb notchf notchon pos reclen rohm set sinit sr trgedge trglen trgse " +
+            "gnswe goarb gonoi gorec gosin goswe gotri grrec grsin grtri gsarb gsrec gsswe gstri gtarb gtswe kd ki kp " +
+            "lpf lpon mess mess% mod modon monsrc mov notchb notchf notchon pos reclen rohm set sinit sr trgedge trglen trgse " +
             "trgsi trgss umess upa").Split(' '));
         // Commands that act at once and keep no value.
         private static readonly HashSet<string> Actions = new HashSet<string>(
-            "cinit reboot recstart recend sstd garbload gvecload gvecbuf garbidx recrdidx3 fready".Split(' '));
+            "cinit reboot recstart recend sstd garbload gvecload gvecbuf garbidx".Split(' '));
         private static readonly string[] ControllerIds = { "status", "config", "error", "cerror", "serno", "version", "vdate" };
 
         private readonly Dictionary<string, string> _values = new Dictionary<string, string>();
@@ -46,11 +46,11 @@ namespace DeviceStandIns
             }
             string[] globals = {
                 "s_cmderr", "1,1,1", "s_error", "0,0,0", "s_okmsg", "0,0,0", "s_prompt", "0,0,0", "s_status", "0,0,0",
-                "serno", "4711", "ipaddr", "127.0.0.1", "submask", "255.0.0.0", "gwaddr", "0.0.0.0", "hostname", "ddrivepro",
+                "serno", "4711", "cerror", "0", "grun", "0,0,0", "recrdidx3", "0,0,0", "fready", "0", "ipaddr", "127.0.0.1", "submask", "255.0.0.0", "gwaddr", "0.0.0.0", "hostname", "ddrivepro",
                 "macaddr", "00:00:00:00:00:00", "port", "5001", "dhcp", "0", "calfor", "0", "calreq", "0", "calsend", "0", "config", "0",
                 "setg", "0", "apon", "0", "ssedh", "0", "mtime", "0", "dprp", "0,0", "recast", "0", "recstr", "1", "error", "0",
                 "recsrc3", "0,0,0", "recwridx", "0", "date", "24.12.2026", "time", "12:00:00",
-                "datetime", "24.12.2026,12:00:00", "rgver", "3" };
+                "datetime", "24.12.2026,12:00:00", "rgver", "3,24.12.2026" };
             for (int i = 0; i < globals.Length; i += 2) _values[globals[i]] = globals[i + 1];
             StartReports();
         }
@@ -84,7 +84,7 @@ namespace DeviceStandIns
                 if (id.EndsWith("3") && parts.Length == 1) return id + "," + Value(id, "0") + "," + Value(id, "1") + ",0\r\n" + Ok(medium);
                 if (parts.Length < 2 || !_values.ContainsKey(id + "," + parts[1]))
                 {
-                    return CommandError(medium, "cerror," + ChannelError);
+                    return CommandError(medium, ChannelError);
                 }
                 string key = id + "," + parts[1];
                 if (parts.Length == 2) return id + "," + parts[1] + "," + Value(id, parts[1]) + "\r\n" + Ok(medium);
@@ -92,7 +92,7 @@ namespace DeviceStandIns
                 if (id == "set") _values["pos," + parts[1]] = _values["mess," + parts[1]] = _values[key];
                 return Ok(medium);
             }
-            if (!_values.ContainsKey(id)) return CommandError(medium, "cerror," + NotFound);
+            if (!_values.ContainsKey(id)) return CommandError(medium, NotFound);
             if (parts.Length == 1) return id + "," + _values[id] + "\r\n" + Ok(medium);
             _values[id] = rest;
             return Ok(medium);
@@ -122,7 +122,13 @@ namespace DeviceStandIns
         private string Value(string id, string channel)
         {
             string value = _values[id.TrimEnd('3') + "," + channel];
-            return id.TrimEnd('3') == "umess" ? (float.Parse(_values["mess," + channel], Invariant) * 10f).ToString(Invariant) : value;
+            float measured = float.Parse(_values["mess," + channel], Invariant);
+            if (id == "mess%")
+            {
+                float minimum = float.Parse(_values["ac_dclmi," + channel], Invariant), maximum = float.Parse(_values["ac_dclma," + channel], Invariant);
+                return ((measured - minimum) / (maximum - minimum) * 100f).ToString(Invariant);
+            }
+            return id.TrimEnd('3') == "umess" ? (measured * 10f).ToString(Invariant) : value;
         }
 
         private string Controller(string id, string controller)
@@ -133,7 +139,7 @@ namespace DeviceStandIns
                 case "version": return "version," + controller + ",1." + controller + ".7\r\n";
                 case "vdate": return "vdate," + controller + ",12/24/2026,12:00:00\r\n";
                 case "serno": return "serno," + controller + "," + (4711 + int.Parse(controller, Invariant)) + "\r\n";
-                default: return id + "," + controller + ",0\r\n";
+                default: return id + "," + controller + "," + (controller == "1" && _values.ContainsKey(id) ? _values[id] : "0") + "\r\n";
             }
         }
 
@@ -142,9 +148,11 @@ namespace DeviceStandIns
             return Enabled("s_okmsg", medium) ? "OK\r\n" : "";
         }
 
-        private string CommandError(int medium, string error)
+        /// <summary>The main controller keeps the bits of the last rejected command for "cerror".</summary>
+        private string CommandError(int medium, int bits)
         {
-            return Enabled("s_cmderr", medium) ? error + "\r\n" : "";
+            _values["cerror"] = bits.ToString(Invariant);
+            return Enabled("s_cmderr", medium) ? "cerror," + bits + "\r\n" : "";
         }
 
         private bool Enabled(string setting, int medium)
