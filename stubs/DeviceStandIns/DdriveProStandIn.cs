@@ -1,8 +1,8 @@
 // Stand-in for the d-Drive Pro: CRLF lines. Channels 0 and 1 are equipped, channel 2 is not.
 // Queries answer "<id>[,<channel>],<value>", setters store their value; "OK" follows each
 // command on the media whose OK messages are on ("s_okmsg"), a rejected command answers
-// "cerror,<bits>" where command errors are on ("s_cmderr") and keeps its bits for "cerror", and "status"/"pos" reports go out
-// where status reports ("s_status") or position reports ("dprp") are on.
+// "cerror,<bits>" where command errors are on ("s_cmderr") and keeps its bits for "cerror", and
+// "status"/"pos" reports go out where status reports ("s_status") or position reports ("dprp") are on.
 using System.Collections.Generic;
 using System.Globalization;
 
@@ -46,7 +46,8 @@ namespace DeviceStandIns
             }
             string[] globals = {
                 "s_cmderr", "1,1,1", "s_error", "0,0,0", "s_okmsg", "0,0,0", "s_prompt", "0,0,0", "s_status", "0,0,0",
-                "serno", "4711", "cerror", "0", "grun", "0,0,0", "recrdidx3", "0,0,0", "fready", "0", "ipaddr", "127.0.0.1", "submask", "255.0.0.0", "gwaddr", "0.0.0.0", "hostname", "ddrivepro",
+                "serno", "4711", "cerror", "0", "grun", "0,0,0", "recrdidx3", "0,0,0", "fready", "0",
+                "ipaddr", "127.0.0.1", "submask", "255.0.0.0", "gwaddr", "0.0.0.0", "hostname", "ddrivepro",
                 "macaddr", "00:00:00:00:00:00", "port", "5001", "dhcp", "0", "calfor", "0", "calreq", "0", "calsend", "0", "config", "0",
                 "setg", "0", "apon", "0", "ssedh", "0", "mtime", "0", "dprp", "0,0", "recast", "0", "recstr", "1", "error", "0",
                 "recsrc3", "0,0,0", "recwridx", "0", "date", "24.12.2026", "time", "12:00:00",
@@ -121,14 +122,12 @@ namespace DeviceStandIns
 
         private string Value(string id, string channel)
         {
-            string value = _values[id.TrimEnd('3') + "," + channel];
+            string name = id.TrimEnd('3');
+            if (name != "umess" && name != "mess%") return _values[name + "," + channel];
             float measured = float.Parse(_values["mess," + channel], Invariant);
-            if (id == "mess%")
-            {
-                float minimum = float.Parse(_values["ac_dclmi," + channel], Invariant), maximum = float.Parse(_values["ac_dclma," + channel], Invariant);
-                return ((measured - minimum) / (maximum - minimum) * 100f).ToString(Invariant);
-            }
-            return id.TrimEnd('3') == "umess" ? (measured * 10f).ToString(Invariant) : value;
+            if (name == "umess") return (measured * 10f).ToString(Invariant);
+            float minimum = float.Parse(_values["ac_dclmi," + channel], Invariant), maximum = float.Parse(_values["ac_dclma," + channel], Invariant);
+            return ((measured - minimum) / (maximum - minimum) * 100f).ToString(Invariant);
         }
 
         private string Controller(string id, string controller)
@@ -139,7 +138,7 @@ namespace DeviceStandIns
                 case "version": return "version," + controller + ",1." + controller + ".7\r\n";
                 case "vdate": return "vdate," + controller + ",12/24/2026,12:00:00\r\n";
                 case "serno": return "serno," + controller + "," + (4711 + int.Parse(controller, Invariant)) + "\r\n";
-                default: return id + "," + controller + "," + (controller == "1" && _values.ContainsKey(id) ? _values[id] : "0") + "\r\n";
+                default: return id + "," + controller + "," + (controller == "1" ? _values[id] : "0") + "\r\n";
             }
         }
 
