@@ -141,7 +141,7 @@ namespace Welreto.Ftd2xx
             ref uint bytesRead);
 
         [DllImport("ftd2xx.dll")]
-        public static extern Ftd2xxStatusKind FT_EE_UASizeWrite(
+        public static extern Ftd2xxStatusKind FT_EE_UASize(
             HandleRef handle,
             ref uint size);
 
