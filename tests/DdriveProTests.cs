@@ -1,6 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Welreto.Protocols;
 using Welreto.Protocols.Ddrive;
 using Xunit;
@@ -178,6 +184,11 @@ namespace Welreto.Tests
                 pro.SetPropOKCommand(false, false, true);
                 pro.GetDatarecorderReadChannel(0, out recorded, 3);
                 Assert.Equal(new[] { 6f, 6f, 6f }, recorded);
+                // A query ends at its OK (about one 200 ms read each) and does not wait out another
+                // line after it.
+                var watch = Stopwatch.StartNew();
+                for (int i = 0; i < 5; i++) pro.GetDatarecorderLength(0, out recorderLength);
+                Assert.InRange(watch.ElapsedMilliseconds, 0, 1500);
             }
         }
 
@@ -202,6 +213,45 @@ namespace Welreto.Tests
                 Assert.Contains(2.5f, observer.Positions);
                 Assert.Contains(0x20000000u, observer.Statuses);
             }
+        }
+
+        [Fact]
+        public void UnmatchedControllerReplyAndUnfinishedTrailingTextEndAtTheTimeout()
+        {
+            using (var pro = ConnectToPeer(line => line == "ID" ? "dDrive pro\r\nsta" : line.Split(',')[0] + ",4711\r\n"))
+            {
+                var calls = Task.Run(() =>
+                {
+                    uint main, front, power;
+                    pro.GetControllerSerialNumbers(out main, out front, out power);
+                    Assert.Equal(0u, main);
+                    string identification;
+                    pro.GetIdentification(out identification);
+                    Assert.Equal("dDrive pro", identification);
+                });
+                Assert.True(calls.Wait(5000));
+            }
+        }
+
+        /// <summary>Connects a d-Drive Pro to a peer that answers each line it receives with answer(line).</summary>
+        private DdrivePro ConnectToPeer(Func<string, string> answer)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Task.Factory.StartNew(() =>
+            {
+                using (var client = listener.AcceptTcpClient())
+                using (var reader = new StreamReader(client.GetStream()))
+                {
+                    listener.Stop();
+                    string line;
+                    while ((line = reader.ReadLine()) != null)
+                    {
+                        client.GetStream().Write(Encoding.ASCII.GetBytes(answer(line)));
+                    }
+                }
+            }, TaskCreationOptions.LongRunning);
+            return _services.ConnectDdriveProToTCPIPConnection("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
         }
 
         private DdrivePro Connect()

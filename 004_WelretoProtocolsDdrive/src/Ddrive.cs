@@ -208,44 +208,49 @@ namespace Welreto.Protocols.Ddrive
         // Service mode must be entered before the memory block command is written, and it is left
         // again at the end whether or not the reply parsed.
         SendReceiveReportsXOffResponseXOn(ServiceMode); //enter serviceMode
-        Connection.Write(DdriveCodec.BuildCommand(ReadMemoryBlockCmd + "," + DdriveCodec.BuildUInt8(slot) + "," + DdriveCodec.BuildUInt8(position)));
+        try
+        {
+          Connection.Write(DdriveCodec.BuildCommand(ReadMemoryBlockCmd + "," + DdriveCodec.BuildUInt8(slot) + "," + DdriveCodec.BuildUInt8(position)));
 
-        TimeSpan timeout    = DdriveCommon.CommandStartTimeout;
-        // Everything before XOff is echo or unsolicited reports and is handed to the report
-        // parser, so that cyclic data is not lost while waiting.
-        byte[] bytes        = ReceiveUntil(XOff, timeout);
-        string echo         = DdriveCodec.TextEncoding.GetString(bytes);
-        ParseReportChunk(echo);
+          TimeSpan timeout    = DdriveCommon.CommandStartTimeout;
+          // Everything before XOff is echo or unsolicited reports and is handed to the report
+          // parser, so that cyclic data is not lost while waiting.
+          byte[] bytes        = ReceiveUntil(XOff, timeout);
+          string echo         = DdriveCodec.TextEncoding.GetString(bytes);
+          ParseReportChunk(echo);
 
-        // Slot 7 ends its reply with XOn, while the other slots end theirs with a line feed.
-        if (slot == 7)  //EDS control
-        {
-          bytes    = ReceiveUntil(XOn, DdriveCommon.CommandResponseTimeout);
-          response = DdriveCodec.TextEncoding.GetString(bytes);
-        }
-        else
-        {
-          bytes    = ReceiveUntil(LineFeed, DdriveCommon.CommandResponseTimeout);
-          response = DdriveCodec.TextEncoding.GetString(bytes);
-        }
-        // Splitting on "," and "\r" must yield 4 pieces, and the value sits at index 2; other
-        // shapes leave success false without throwing.
-        string[] lines = response.Split(new string[] { ",", "\r" }, StringSplitOptions.None);
-        if (lines.Length == 4)
-        {
-          try
+          // Slot 7 ends its reply with XOn, while the other slots end theirs with a line feed.
+          if (slot == 7)  //EDS control
           {
-            value      = DdriveCodec.ParseUInt32(lines[2]);
-            success    = true;
+            bytes    = ReceiveUntil(XOn, DdriveCommon.CommandResponseTimeout);
+            response = DdriveCodec.TextEncoding.GetString(bytes);
           }
-          catch (FormatException e)
+          else
           {
-            throw BuildFormatException(response, e);
+            bytes    = ReceiveUntil(LineFeed, DdriveCommon.CommandResponseTimeout);
+            response = DdriveCodec.TextEncoding.GetString(bytes);
+          }
+          // Splitting on "," and "\r" must yield 4 pieces, and the value sits at index 2; other
+          // shapes leave success false without throwing.
+          string[] lines = response.Split(new string[] { ",", "\r" }, StringSplitOptions.None);
+          success    = false;
+          if (lines.Length == 4)
+          {
+            try
+            {
+              value      = DdriveCodec.ParseUInt32(lines[2]);
+              success    = true;
+            }
+            catch (FormatException e)
+            {
+              throw BuildFormatException(response, e);
+            }
           }
         }
-        // A FormatException thrown above skips this line, so service mode stays entered on that
-        // path.
-        SendReceiveReportsXOffResponseXOn(ServiceMode, new string[]{DdriveCodec.BuildUInt8(1)});  //quit serviceMode
+        finally
+        {
+          SendReceiveReportsXOffResponseXOn(ServiceMode, new string[]{DdriveCodec.BuildUInt8(1)});  //quit serviceMode
+        }
       }
       return success;
     }
@@ -1333,7 +1338,7 @@ namespace Welreto.Protocols.Ddrive
           default:
             // A memory block echo is recognised by its prefix and swallowed, so it is not
             // forwarded as an unknown report.
-            if (values[0].Length > 4 && values[0].Substring(0, 4) == ReadMemoryBlockCmd)
+            if (values[0].Length >= 4 && values[0].Substring(0, 4) == ReadMemoryBlockCmd)
               success = true;
             break;
           }

@@ -463,8 +463,8 @@ namespace Welreto.Protocols.Ddrive
         }
 
         /// <summary>
-        /// Sends the command once, then keeps reading lines while leftover buffered text remains,
-        /// and returns them joined together.
+        /// Sends the command once, then keeps reading lines while leftover buffered text remains
+        /// and a line arrives in time, and returns them joined together.
         /// </summary>
         protected string SendReceiveReport(string command, string end)
         {
@@ -481,7 +481,13 @@ namespace Welreto.Protocols.Ddrive
             
             while (builder.Length != 0)
             {
-                output.Append(ReceiveLine(end, commandResponseTimeout));
+                string line = ReceiveLine(end, commandResponseTimeout);
+                if (line.Length == 0)
+                {
+                    break;
+                }
+
+                output.Append(line);
             }
 
             return output.ToString();

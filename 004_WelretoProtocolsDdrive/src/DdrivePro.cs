@@ -2646,7 +2646,7 @@ namespace Welreto.Protocols.Ddrive
         /// <summary>
         /// Sends "id,controller" and waits for a line whose second field equals the controller ID.
         /// Replies from other controllers are skipped by reading further lines. An empty first
-        /// reply returns 0.
+        /// reply, or no matching line before a read times out, returns 0.
         /// </summary>
         protected UInt32 QueryControllerUInt32(string id, DriveProController xcnt)
         {
@@ -2681,6 +2681,7 @@ namespace Welreto.Protocols.Ddrive
                     while (!flagEnd)
                     {
                         query = ReceiveLine(Endstring, ResponseTimeout);
+                        if (query.Length == 0) { break; }
                         parts = query.Split(new string[] { "," }, StringSplitOptions.None);
                         if (parts.Length == 3 && DdriveCodec.ParseUInt32(parts[1]) == (UInt32)xcnt)
                         {
@@ -2872,7 +2873,7 @@ namespace Welreto.Protocols.Ddrive
                             {
                                 answer = ReceiveLine(Endstring, ResponseTimeout);
                                 noanswer--;
-                            } while ((noanswer != 0) && (TryMatchCommandOK(answer)));
+                            } while ((noanswer != 0) && (!TryMatchCommandOK(answer)));
                         }
 
                         return str;
