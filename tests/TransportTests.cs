@@ -1,6 +1,8 @@
 using System;
+using System.IO.Ports;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using Welreto.Protocols;
 using Xunit;
 
@@ -30,6 +32,23 @@ namespace Welreto.Tests
                 Assert.Throws<TimeoutException>(() => connection.Read(new byte[2]));
             }
             listener.Stop();
+        }
+
+        [Fact]
+        public void SerialPortConnectionConfiguredBeforeOpenKeepsFlowControlAndReadsMessagesArrivingInPieces()
+        {
+            var port = new SerialPort(StandIns.Pty("ddrivepro"));
+            var configuration = new SerialConfiguration { ReadTimeout = 500, FlowControl = SerialFlowControls.RtsCts };
+            using (var connection = new SerialPortConnection(port, configuration))
+            {
+                Assert.Equal(Handshake.RequestToSend, port.Handshake);
+                port.Open();
+                // The d-Drive Pro stand-in reports the position every 100 ms, so two reports come apart.
+                connection.Write(Encoding.ASCII.GetBytes("dprp,0,1\r\n"));
+                var reports = new byte[18];
+                connection.Read(reports);
+                Assert.Equal("pos,0,0\r\npos,0,0\r\n", Encoding.ASCII.GetString(reports));
+            }
         }
     }
 }

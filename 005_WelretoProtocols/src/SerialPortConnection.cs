@@ -32,43 +32,37 @@ namespace Welreto.Protocols
             {
                 CheckPort();
 
-                // Open state is read once so the open-only and closed-only settings below stay
-                // consistent for the whole call.
+                // Open state is read once so the closed-only settings below stay consistent for
+                // the whole call.
                 bool isOpen = _port.IsOpen;
 
                 _port.BaudRate = configuration.BaudRate;
                 _port.DataBits = configuration.DataBits;          
 
-                if (isOpen)
+                _port.DiscardNull = configuration.DiscardNull;
+
+                // Handshake.XOnXOff always uses DC3/DC1 (0x13/0x11), so any other XOFF/XON
+                // pair cannot be honoured and is rejected rather than silently ignored.
+                if ((configuration.FlowControl & SerialFlowControls.XOnXOff) != 0 && (configuration.XOffByte != 0x13 || configuration.XOnByte != 0x11))
                 {
-                    _port.DiscardNull = configuration.DiscardNull;
+                    throw new NotSupportedException("SerialFlowControls.XOnXOff in FlowControl and (XOffByte <> 0x13 or XOnByte <> 0x11)");
                 }
 
-                if (isOpen)
+                // DtrDsr has no Handshake equivalent, so any combination containing it misses
+                // the map and is rejected as unsupported.
+                var flowControls = new Dictionary<SerialFlowControls, Handshake>();
+                flowControls.Add(SerialFlowControls.None, Handshake.None);
+                flowControls.Add(SerialFlowControls.RtsCts, Handshake.RequestToSend);
+                flowControls.Add(SerialFlowControls.RtsCts | SerialFlowControls.XOnXOff, Handshake.RequestToSendXOnXOff);
+                flowControls.Add(SerialFlowControls.XOnXOff, Handshake.XOnXOff);
+
+                Handshake handshake;
+                if (!flowControls.TryGetValue(configuration.FlowControl, out handshake))
                 {
-                    // Handshake.XOnXOff always uses DC3/DC1 (0x13/0x11), so any other XOFF/XON
-                    // pair cannot be honoured and is rejected rather than silently ignored.
-                    if ((configuration.FlowControl & SerialFlowControls.XOnXOff) != 0 && (configuration.XOffByte != 0x13 || configuration.XOnByte != 0x11))
-                    {
-                        throw new NotSupportedException("SerialFlowControls.XOnXOff in FlowControl and (XOffByte <> 0x13 or XOnByte <> 0x11)");
-                    }
-
-                    // DtrDsr has no Handshake equivalent, so any combination containing it misses
-                    // the map and is rejected as unsupported.
-                    var flowControls = new Dictionary<SerialFlowControls, Handshake>();
-                    flowControls.Add(SerialFlowControls.None, Handshake.None);
-                    flowControls.Add(SerialFlowControls.RtsCts, Handshake.RequestToSend);
-                    flowControls.Add(SerialFlowControls.RtsCts | SerialFlowControls.XOnXOff, Handshake.RequestToSendXOnXOff);
-                    flowControls.Add(SerialFlowControls.XOnXOff, Handshake.XOnXOff);
-
-                    Handshake handshake;
-                    if (!flowControls.TryGetValue(configuration.FlowControl, out handshake))
-                    {
-                        throw new NotSupportedException(configuration.FlowControl.ToString());
-                    }
-
-                    _port.Handshake = handshake;
+                    throw new NotSupportedException(configuration.FlowControl.ToString());
                 }
+
+                _port.Handshake = handshake;
 
                 // ParityReplace of zero turns replacement off, so asking for replacement with a
                 // zero byte cannot be expressed.
@@ -220,9 +214,15 @@ namespace Welreto.Protocols
             {
                 CheckPort();
 
+                // The port returns the bytes at hand, so reading goes on until count bytes have
+                // come; the port throws TimeoutException when none come within its read timeout,
+                // so callers either get exactly count bytes or an exception.
                 int readed = _port.Read(buffer, offset, count);
-                // A short read is treated as a timeout, so callers either get exactly count bytes
-                // or an exception.
+                while (readed < count)
+                {
+                    readed += _port.Read(buffer, offset + readed, count - readed);
+                }
+
                 if (count != readed)
                 {
                     throw new TimeoutException();
