@@ -90,9 +90,10 @@ namespace Welreto.Tests
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            // The peer is not waited for: where it starts only after a silent run, its accept fails
-            // once the listener stops.
-            Task.Run(() =>
+            // The peer runs on its own thread, so a busy thread pool cannot make it answer late. It
+            // is not waited for: where it starts only after a silent run, its accept fails once the
+            // listener stops.
+            Task.Factory.StartNew(() =>
             {
                 using (var client = listener.AcceptTcpClient())
                 {
@@ -102,7 +103,7 @@ namespace Welreto.Tests
                         if (b == '\r' && prompt != null) stream.Write(Encoding.ASCII.GetBytes(prompt));
                     }
                 }
-            });
+            }, TaskCreationOptions.LongRunning);
             var configuration = new SerialConfiguration { ReadTimeout = 50 };
             try
             {
