@@ -220,7 +220,7 @@ namespace Welreto.Tests
         {
             using (var pro = ConnectToPeer(line => line == "ID" ? "dDrive pro\r\nsta" : line.Split(',')[0] + ",4711\r\n"))
             {
-                var calls = Task.Run(() =>
+                var calls = Task.Factory.StartNew(() =>
                 {
                     uint main, front, power;
                     pro.GetControllerSerialNumbers(out main, out front, out power);
@@ -228,7 +228,7 @@ namespace Welreto.Tests
                     string identification;
                     pro.GetIdentification(out identification);
                     Assert.Equal("dDrive pro", identification);
-                });
+                }, TaskCreationOptions.LongRunning);
                 Assert.True(calls.Wait(5000));
             }
         }
