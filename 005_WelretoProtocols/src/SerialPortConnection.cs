@@ -217,15 +217,10 @@ namespace Welreto.Protocols
                 // The port returns the bytes at hand, so reading goes on until count bytes have
                 // come; the port throws TimeoutException when none come within its read timeout,
                 // so callers either get exactly count bytes or an exception.
-                int readed = _port.Read(buffer, offset, count);
+                int readed = 0;
                 while (readed < count)
                 {
                     readed += _port.Read(buffer, offset + readed, count - readed);
-                }
-
-                if (count != readed)
-                {
-                    throw new TimeoutException();
                 }
             }
             catch (InvalidOperationException e)
