@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Welreto.Protocols;
@@ -218,7 +214,8 @@ namespace Welreto.Tests
         [Fact]
         public void UnmatchedControllerReplyAndUnfinishedTrailingTextEndAtTheTimeout()
         {
-            using (var pro = ConnectToPeer(line => line == "ID" ? "dDrive pro\r\nsta" : line.Split(',')[0] + ",4711\r\n"))
+            using (var pro = _services.ConnectDdriveProToTCPIPConnection("127.0.0.1",
+                StandIns.Peer(line => line == "ID" ? "dDrive pro\r\nsta" : line.Split(',')[0] + ",4711\r\n")))
             {
                 var calls = Task.Factory.StartNew(() =>
                 {
@@ -231,27 +228,6 @@ namespace Welreto.Tests
                 }, TaskCreationOptions.LongRunning);
                 Assert.True(calls.Wait(5000));
             }
-        }
-
-        /// <summary>Connects a d-Drive Pro to a peer that answers each line it receives with answer(line).</summary>
-        private DdrivePro ConnectToPeer(Func<string, string> answer)
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            Task.Factory.StartNew(() =>
-            {
-                using (var client = listener.AcceptTcpClient())
-                using (var reader = new StreamReader(client.GetStream()))
-                {
-                    listener.Stop();
-                    string line;
-                    while ((line = reader.ReadLine()) != null)
-                    {
-                        client.GetStream().Write(Encoding.ASCII.GetBytes(answer(line)));
-                    }
-                }
-            }, TaskCreationOptions.LongRunning);
-            return _services.ConnectDdriveProToTCPIPConnection("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
         }
 
         private DdrivePro Connect()

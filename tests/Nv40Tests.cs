@@ -1,9 +1,5 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading.Tasks;
 using Welreto.Ftd2xx;
 using Welreto.Protocols;
 using Welreto.Protocols.Nv40Single;
@@ -88,33 +84,10 @@ namespace Welreto.Tests
         /// <summary>Initializes an NV40/1 whose peer answers every line with prompt, or stays silent.</summary>
         private void InitializeAgainst(string prompt)
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            // The peer runs on its own thread, so a busy thread pool cannot make it answer late. It
-            // is not waited for: where it starts only after a silent run, its accept fails once the
-            // listener stops.
-            Task.Factory.StartNew(() =>
-            {
-                using (var client = listener.AcceptTcpClient())
-                {
-                    var stream = client.GetStream();
-                    while (stream.ReadByte() is int b && b >= 0)
-                    {
-                        if (b == '\r' && prompt != null) stream.Write(Encoding.ASCII.GetBytes(prompt));
-                    }
-                }
-            }, TaskCreationOptions.LongRunning);
             var configuration = new SerialConfiguration { ReadTimeout = 50 };
-            try
+            using (var nv40 = _services.Connect(_services.CreateTcpClientConnection("127.0.0.1", StandIns.Peer(line => prompt), configuration)))
             {
-                using (var nv40 = _services.Connect(_services.CreateTcpClientConnection("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, configuration)))
-                {
-                    nv40.Initialize();
-                }
-            }
-            finally
-            {
-                listener.Stop();
+                nv40.Initialize();
             }
         }
     }

@@ -1,4 +1,9 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
 using System.Runtime.InteropServices;
+using System.Text;
+using System.Threading.Tasks;
 using DeviceStandIns;
 using Xunit;
 
@@ -35,6 +40,39 @@ namespace Welreto.Tests
         public static string Pty(string kind, int medium = 0)
         {
             return StandInDevice.Create(kind).OpenPty(medium);
+        }
+
+        /// <summary>
+        /// Starts a scripted peer on its own thread, so a busy thread pool cannot make it answer
+        /// late, and returns its loopback port. It answers each line, ended by CR or CRLF, with
+        /// answer(line), or stays silent where that is null.
+        /// </summary>
+        public static int Peer(Func<string, string> answer)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Task.Factory.StartNew(() =>
+            {
+                using (var client = listener.AcceptTcpClient())
+                {
+                    listener.Stop();
+                    var stream = client.GetStream();
+                    var line = new StringBuilder();
+                    while (stream.ReadByte() is int b && b >= 0)
+                    {
+                        if (b == '\n') continue;
+                        if (b != '\r')
+                        {
+                            line.Append((char)b);
+                            continue;
+                        }
+                        string reply = answer(line.ToString());
+                        line.Clear();
+                        if (reply != null) stream.Write(Encoding.ASCII.GetBytes(reply));
+                    }
+                }
+            }, TaskCreationOptions.LongRunning);
+            return ((IPEndPoint)listener.LocalEndpoint).Port;
         }
 
         private static string Address(string kind)
