@@ -109,7 +109,7 @@ namespace Welreto.Protocols
                 // Any flag without an entry makes the collected value differ from the request, and
                 // the request is rejected.
                 Ftd2xxFlowControls FlowControl = 0;
-                SerialFlowControls LastFlowControl = SerialFlowControls.None;
+                SerialFlowControls CollectedFlowControl = SerialFlowControls.None;
 
                 Dictionary<SerialFlowControls, Ftd2xxFlowControls> FlowControlMap =
                     new Dictionary<SerialFlowControls, Ftd2xxFlowControls>();
@@ -124,12 +124,12 @@ namespace Welreto.Protocols
                 foreach (KeyValuePair<SerialFlowControls, Ftd2xxFlowControls> Item
                     in FlowControlMap) {
                     if ((configuration.FlowControl & Item.Key) != 0) {
-                        LastFlowControl |= Item.Key;
+                        CollectedFlowControl |= Item.Key;
                         FlowControl |= Item.Value;
                     }
                 }
 
-                if (LastFlowControl != configuration.FlowControl) {
+                if (CollectedFlowControl != configuration.FlowControl) {
                     throw new NotSupportedException(
                         configuration.FlowControl.ToString());
                 }

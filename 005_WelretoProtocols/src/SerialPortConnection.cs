@@ -217,10 +217,10 @@ namespace Welreto.Protocols
                 // The port returns the bytes at hand, so reading goes on until count bytes have
                 // come; the port throws TimeoutException when none come within its read timeout,
                 // so callers either get exactly count bytes or an exception.
-                int readed = 0;
-                while (readed < count)
+                int bytesRead = 0;
+                while (bytesRead < count)
                 {
-                    readed += _port.Read(buffer, offset + readed, count - readed);
+                    bytesRead += _port.Read(buffer, offset + bytesRead, count - bytesRead);
                 }
             }
             catch (InvalidOperationException e)

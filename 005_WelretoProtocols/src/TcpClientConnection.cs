@@ -92,16 +92,16 @@ namespace Welreto.Protocols
         {
             Transfer(() =>
             {
-                int readed = 0;
-                while (readed < count)
+                int bytesRead = 0;
+                while (bytesRead < count)
                 {
-                    int received = _client.Client.Receive(buffer, offset + readed, count - readed, SocketFlags.None);
+                    int received = _client.Client.Receive(buffer, offset + bytesRead, count - bytesRead, SocketFlags.None);
                     if (received == 0)
                     {
                         throw new InvalidOperationException("connection closed by the peer");
                     }
 
-                    readed += received;
+                    bytesRead += received;
                 }
             });
         }

@@ -49,7 +49,7 @@ namespace Welreto.Protocols
                 // FlowControl makes the collected flags differ from the request, and the request
                 // is rejected.
                 Visa.VisaSerialFlowControls FlowControl = 0;
-                SerialFlowControls LastFlowControl = SerialFlowControls.None;
+                SerialFlowControls CollectedFlowControl = SerialFlowControls.None;
 
                 Dictionary<SerialFlowControls, Visa.VisaSerialFlowControls> FlowControlMap =
                     new Dictionary<SerialFlowControls, Visa.VisaSerialFlowControls>();
@@ -62,11 +62,11 @@ namespace Welreto.Protocols
                     FlowControlMap) {
                     if ((configuration.FlowControl & Item.Key) != 0) {
                         FlowControl |= Item.Value;
-                        LastFlowControl |= Item.Key;
+                        CollectedFlowControl |= Item.Key;
                     }
                 }
                 
-                if (LastFlowControl != configuration.FlowControl) {
+                if (CollectedFlowControl != configuration.FlowControl) {
                     throw new NotSupportedException(
                         configuration.FlowControl.ToString());
                 }
