@@ -87,10 +87,10 @@ namespace Welreto.Ftd2xx
         {
             Ftd2xxDeviceType deviceType = Ftd2xxDeviceType.Unknown;
             uint id = 0;
-            // The sizes 64 and 16 match the fixed arrays in Ftd2xxDeviceListInfoNode and the
-            // limits used by OpenByDescription and OpenBySerialNumber.
-            byte[] description = new byte[64];
-            byte[] serialNumber = new byte[16];
+            // These lengths also size the fixed arrays in Ftd2xxDeviceListInfoNode and limit
+            // OpenByDescription and OpenBySerialNumber.
+            byte[] description = new byte[Ftd2xxDll.DescriptionLength];
+            byte[] serialNumber = new byte[Ftd2xxDll.SerialNumberLength];
 
             IntPtr serialNumberPtr = Marshal.AllocHGlobal(serialNumber.Length);
             // Nested try blocks free each allocation even when the second allocation or the driver
@@ -119,7 +119,7 @@ namespace Welreto.Ftd2xx
 
             // The info state is fixed as PortIsOpen rather than read from the driver, because this
             // call needs a handle and the driver call above throws otherwise.
-            return new Ftd2xxDeviceInfo(Ftd2xxInfoStates.PortIsOpen, deviceType, new Ftd2xxDeviceId(id), 0, Ftd2xxHelpers.DecodeNullTerminatedString(serialNumber, _textEncoding), Ftd2xxHelpers.DecodeNullTerminatedString(description, _textEncoding));
+            return new Ftd2xxDeviceInfo(Ftd2xxInfoStates.PortIsOpen, deviceType, new Ftd2xxDeviceId(id), Ftd2xxDll.DefaultLocationId, Ftd2xxHelpers.DecodeNullTerminatedString(serialNumber, _textEncoding), Ftd2xxHelpers.DecodeNullTerminatedString(description, _textEncoding));
         }
 
         /// <summary>
@@ -214,7 +214,7 @@ namespace Welreto.Ftd2xx
         public int GetSerialPortNumber()
         {
             // Preset to -1, the value the remarks give for a device with no port number assigned.
-            int val = -1;
+            int val = Ftd2xxDll.NoComPortAssociatedNumber;
             Ftd2xxHelpers.CheckStatus(Ftd2xxDll.FT_GetComPortNumber(_handle, ref val));
             return val;
         }
@@ -231,7 +231,7 @@ namespace Welreto.Ftd2xx
 
             // The limit of 64 includes the terminator, so the encoded description can be at most
             // 63 bytes.
-            byte[] desc = Ftd2xxHelpers.EncodeStringNullTerminated(description, _textEncoding, 64);
+            byte[] desc = Ftd2xxHelpers.EncodeStringNullTerminated(description, _textEncoding, Ftd2xxDll.DescriptionLength);
 
             // The unmanaged copy only has to live for the FT_OpenEx call and is freed whether or
             // not the open succeeds.
@@ -296,7 +296,7 @@ namespace Welreto.Ftd2xx
 
             // The limit of 16 includes the terminator, so the encoded serial number can be at most
             // 15 bytes.
-            byte[] sn = Ftd2xxHelpers.EncodeStringNullTerminated(serialNumber, _textEncoding, 16);
+            byte[] sn = Ftd2xxHelpers.EncodeStringNullTerminated(serialNumber, _textEncoding, Ftd2xxDll.SerialNumberLength);
 
             IntPtr pointer = Marshal.AllocHGlobal(sn.Length);
             try
@@ -356,9 +356,8 @@ namespace Welreto.Ftd2xx
             IntPtr pointer = Marshal.AllocHGlobal(count);
             try
             {
-                uint bytes = (uint)count;
                 uint bytesRet = 0;
-                Ftd2xxHelpers.CheckStatus(Ftd2xxDll.FT_Read(_handle, pointer, bytes, ref bytesRet));
+                Ftd2xxHelpers.CheckStatus(Ftd2xxDll.FT_Read(_handle, pointer, (uint)count, ref bytesRet));
                 bytesRead = (int)bytesRet;
                 // Only the bytes the driver reported are copied, so the rest of the requested
                 // range in the buffer keeps its previous contents.
@@ -658,9 +657,8 @@ namespace Welreto.Ftd2xx
             try
             {
                 Marshal.Copy(buffer, offset, pointer, count);
-                uint bytes = (uint)count;
                 uint bytesRet = 0;
-                Ftd2xxHelpers.CheckStatus(Ftd2xxDll.FT_Write(_handle, pointer, bytes, ref bytesRet));
+                Ftd2xxHelpers.CheckStatus(Ftd2xxDll.FT_Write(_handle, pointer, (uint)count, ref bytesRet));
                 // This is the count the driver reports, which callers must check against count
                 // rather than assume a full write.
                 bytesWritten = (int)bytesRet;

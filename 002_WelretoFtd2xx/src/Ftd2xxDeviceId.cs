@@ -52,7 +52,7 @@ namespace Welreto.Ftd2xx
         public Ftd2xxDeviceId(uint id)
         {
             this._productId = (ushort)(id & 0xFFFF);
-            this._vendorId = (ushort)((id >> 16) & 0xFFFF);
+            this._vendorId = (ushort)((id >> Ftd2xxDll.IdVendorWordPosition) & 0xFFFF);
         }
 
         /// <summary>

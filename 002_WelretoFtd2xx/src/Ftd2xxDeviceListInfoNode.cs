@@ -32,13 +32,13 @@ namespace Welreto.Ftd2xx
         /// <summary>
         /// Null-terminated serial number.
         /// </summary>
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 16, ArraySubType = UnmanagedType.U1)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = Ftd2xxDll.SerialNumberLength, ArraySubType = UnmanagedType.U1)]
         public byte[] SerialNumber;
 
         /// <summary>
         /// Null-terminated description.
         /// </summary>
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 64, ArraySubType = UnmanagedType.U1)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = Ftd2xxDll.DescriptionLength, ArraySubType = UnmanagedType.U1)]
         public byte[] Description;
 
         /// <summary>

@@ -125,7 +125,7 @@ namespace Welreto.Ftd2xx
         {
             // Bits 16-23, 8-15 and 0-7 become major, minor and build, and the top byte is dropped;
             // for example, 0x00021204 gives 2.18.4.
-            return new Version((int)((ver >> 16) & 0xff), (int)((ver >> 8) & 0xff), (int)((ver >> 0) & 0xff));
+            return new Version((int)((ver >> Ftd2xxDll.VersionMajorBytePosition) & 0xff), (int)((ver >> Ftd2xxDll.VersionMinorBytePosition) & 0xff), (int)((ver >> Ftd2xxDll.VersionBuildBytePosition) & 0xff));
         }
     }
 }
