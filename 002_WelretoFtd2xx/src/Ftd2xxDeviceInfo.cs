@@ -62,7 +62,7 @@ namespace Welreto.Ftd2xx
             get
             {
                 // True when the HighSpeedUsbDevice bit is set, whatever the other flags are.
-                return ! (0 == ((uint)this._infoStates & (uint)Ftd2xxInfoStates.HighSpeedUsbDevice));
+                return ! (0 == (this._infoStates & Ftd2xxInfoStates.HighSpeedUsbDevice));
             }
         }
 
@@ -80,7 +80,7 @@ namespace Welreto.Ftd2xx
             {
                 // A snapshot of the flags at list time; the port may have been opened or closed
                 // since.
-                return !(0 == ((uint)this._infoStates & (uint)Ftd2xxInfoStates.PortIsOpen));
+                return !(0 == (this._infoStates & Ftd2xxInfoStates.PortIsOpen));
             }
         }
 

@@ -331,7 +331,7 @@ namespace Welreto.Ftd2xx
         [DllImport("ftd2xx.dll")]
         public static extern Ftd2xxStatusKind FT_SetDeadmanTimeout(
             HandleRef handle,
-            uint deadmanTiemout);
+            uint deadmanTimeout);
 
         [DllImport("ftd2xx.dll")]
         public static extern Ftd2xxStatusKind FT_SetDtr(
