@@ -1,5 +1,5 @@
 /*
- * Binds the VISA entry points in visa32.dll for 32-bit processes; VisaLib.Check selects these when
+ * Binds the VISA entry points in visa32.dll for 32-bit processes; VisaLib.Pick selects these when
  * IntPtr.Size is 4. Each signature must stay identical to the matching VisaLib delegate, so the
  * delegate can wrap it, and to the Visa64Lib import. Strings and buffers cross as IntPtr that
  * callers allocate and free, handles cross as HandleRef or IntPtr, and every function returns a

@@ -1,5 +1,5 @@
 /*
- * Declares the same VISA imports as Visa32Lib, bound to visa64.dll, which VisaLib.Check selects
+ * Declares the same VISA imports as Visa32Lib, bound to visa64.dll, which VisaLib.Pick selects
  * when IntPtr.Size is 8. In a 64-bit process IntPtr and HandleRef are 8 bytes wide, so handles,
  * buffer addresses and attribute values carry 64-bit values, while the count, timeout and context
  * parameters stay 32-bit uint. A signature change must be made here, in Visa32Lib and in the

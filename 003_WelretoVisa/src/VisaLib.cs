@@ -277,7 +277,7 @@ namespace Welreto.Visa
         /// evaluated before this method runs, so every property getter builds both delegates and
         /// discards one. Being generic lets one switch serve every procedure's delegate type.
         /// </summary>
-        private static T Check<T>(T entry32, T entry64)
+        private static T Pick<T>(T entry32, T entry64)
         {
             // IntPtr.Size is fixed for the life of the process, so every call takes the same
             // branch; a 32-bit process cannot load a 64-bit DLL, or the reverse.
@@ -307,7 +307,7 @@ namespace Welreto.Visa
             // Closes any kind of VISA handle passed to it. VisaServices and VisaSession both
             // ignore the returned status, so a negative close result does not become an exception.
             // Each read of this property allocates two new delegates.
-            get { return Check(new ViCloseProcedure(Visa32Lib.viClose), new ViCloseProcedure(Visa64Lib.viClose)); }
+            get { return Pick(new ViCloseProcedure(Visa32Lib.viClose), new ViCloseProcedure(Visa64Lib.viClose)); }
         }
 
         /// <summary>
@@ -317,7 +317,7 @@ namespace Welreto.Visa
         {
             // Counterpart of ViEnableEvent, taking the same session, event type and mechanism;
             // both enums reach the native call as their underlying integer values.
-            get { return Check(new ViDisableEventProcedure(Visa32Lib.viDisableEvent), new ViDisableEventProcedure(Visa64Lib.viDisableEvent)); }
+            get { return Pick(new ViDisableEventProcedure(Visa32Lib.viDisableEvent), new ViDisableEventProcedure(Visa64Lib.viDisableEvent)); }
         }
 
         /// <summary>
@@ -327,7 +327,7 @@ namespace Welreto.Visa
         {
             // Takes the same three arguments as ViDisableEvent, but acts on occurrences already
             // queued for the session instead of on future notification.
-            get { return Check(new ViDiscardEventsProcedure(Visa32Lib.viDiscardEvents), new ViDiscardEventsProcedure(Visa64Lib.viDiscardEvents)); }
+            get { return Pick(new ViDiscardEventsProcedure(Visa32Lib.viDiscardEvents), new ViDiscardEventsProcedure(Visa64Lib.viDiscardEvents)); }
         }
 
         /// <summary>
@@ -338,7 +338,7 @@ namespace Welreto.Visa
             // Unlike the other event procedures, this one takes an extra context as a plain uint
             // passed by value, unlike the IntPtr context that ViEventHandlerCallback receives for
             // each occurrence.
-            get { return Check(new ViEnableEventProcedure(Visa32Lib.viEnableEvent), new ViEnableEventProcedure(Visa64Lib.viEnableEvent)); }
+            get { return Pick(new ViEnableEventProcedure(Visa32Lib.viEnableEvent), new ViEnableEventProcedure(Visa64Lib.viEnableEvent)); }
         }
 
         /// <summary>
@@ -350,7 +350,7 @@ namespace Welreto.Visa
             // ViFindRsrc fills in. VisaServices passes the same InstrumentDescriptionSize buffer
             // on every call, so each result overwrites the previous one and must be copied out
             // before the next call.
-            get { return Check(new ViFindNextProcedure(Visa32Lib.viFindNext), new ViFindNextProcedure(Visa64Lib.viFindNext)); }
+            get { return Pick(new ViFindNextProcedure(Visa32Lib.viFindNext), new ViFindNextProcedure(Visa64Lib.viFindNext)); }
         }
 
         /// <summary>
@@ -362,7 +362,7 @@ namespace Welreto.Visa
             // the expression, because expr is an IntPtr rather than a string. On success it fills
             // findList, retcnt and the first description, which callers read before calling
             // ViFindNext.
-            get { return Check(new ViFindRsrcProcedure(Visa32Lib.viFindRsrc), new ViFindRsrcProcedure(Visa64Lib.viFindRsrc)); }
+            get { return Pick(new ViFindRsrcProcedure(Visa32Lib.viFindRsrc), new ViFindRsrcProcedure(Visa64Lib.viFindRsrc)); }
         }
 
         /// <summary>
@@ -372,7 +372,7 @@ namespace Welreto.Visa
         {
             // The VisaBufs mask chooses which buffers are acted on; VisaSession.Flush passes the
             // caller's mask through unchanged.
-            get { return Check(new ViFlushProcedure(Visa32Lib.viFlush), new ViFlushProcedure(Visa64Lib.viFlush)); }
+            get { return Pick(new ViFlushProcedure(Visa32Lib.viFlush), new ViFlushProcedure(Visa64Lib.viFlush)); }
         }
 
         /// <summary>
@@ -384,7 +384,7 @@ namespace Welreto.Visa
             // ViSetAttribute, where VisaSession packs the value itself into the IntPtr.
             // VisaSession.CountAvailableBytes allocates 4 bytes for the result and copies them
             // back.
-            get { return Check(new ViGetAttributeProcedure(Visa32Lib.viGetAttribute), new ViGetAttributeProcedure(Visa64Lib.viGetAttribute)); }
+            get { return Pick(new ViGetAttributeProcedure(Visa32Lib.viGetAttribute), new ViGetAttributeProcedure(Visa64Lib.viGetAttribute)); }
         }
 
         /// <summary>
@@ -395,7 +395,7 @@ namespace Welreto.Visa
             // The handler argument is an IntPtr, so a managed ViEventHandlerCallback must first be
             // turned into a function pointer. The delegate behind that pointer must stay reachable
             // while it is installed, or the garbage collector can reclaim it.
-            get { return Check(new ViInstallHandlerProcedure(Visa32Lib.viInstallHandler), new ViInstallHandlerProcedure(Visa64Lib.viInstallHandler)); }
+            get { return Pick(new ViInstallHandlerProcedure(Visa32Lib.viInstallHandler), new ViInstallHandlerProcedure(Visa64Lib.viInstallHandler)); }
         }
 
         /// <summary>
@@ -406,7 +406,7 @@ namespace Welreto.Visa
             // rsrcName is an IntPtr, so callers marshal the name into unmanaged ANSI memory and
             // free it after the call, as the VisaSession constructor does. The new session handle
             // comes back through the ref vi argument.
-            get { return Check(new ViOpenProcedure(Visa32Lib.viOpen), new ViOpenProcedure(Visa64Lib.viOpen)); }
+            get { return Pick(new ViOpenProcedure(Visa32Lib.viOpen), new ViOpenProcedure(Visa64Lib.viOpen)); }
         }
 
         /// <summary>
@@ -416,7 +416,7 @@ namespace Welreto.Visa
         {
             // Takes no input. The manager handle is written into the ref argument, which callers
             // start at IntPtr.Zero and wrap in a HandleRef only after the status has been checked.
-            get { return Check(new ViOpenDefaultRMProcedure(Visa32Lib.viOpenDefaultRM), new ViOpenDefaultRMProcedure(Visa64Lib.viOpenDefaultRM)); }
+            get { return Pick(new ViOpenDefaultRMProcedure(Visa32Lib.viOpenDefaultRM), new ViOpenDefaultRMProcedure(Visa64Lib.viOpenDefaultRM)); }
         }
 
         /// <summary>
@@ -427,7 +427,7 @@ namespace Welreto.Visa
             // count is the capacity of buf, and retCount receives the number of bytes actually
             // read, which can be fewer. VisaSession.Read copies only retCount bytes out of its
             // unmanaged buffer.
-            get { return Check(new ViReadProcedure(Visa32Lib.viRead), new ViReadProcedure(Visa64Lib.viRead)); }
+            get { return Pick(new ViReadProcedure(Visa32Lib.viRead), new ViReadProcedure(Visa64Lib.viRead)); }
         }
 
         /// <summary>
@@ -438,7 +438,7 @@ namespace Welreto.Visa
             // attrState carries the attribute value itself, not a pointer to it. VisaSession casts
             // baud rates, bytes and enum values straight to IntPtr, so the value's width is the
             // pointer width of the chosen library.
-            get { return Check(new ViSetAttributeProcedure(Visa32Lib.viSetAttribute), new ViSetAttributeProcedure(Visa64Lib.viSetAttribute)); }
+            get { return Pick(new ViSetAttributeProcedure(Visa32Lib.viSetAttribute), new ViSetAttributeProcedure(Visa64Lib.viSetAttribute)); }
         }
 
         /// <summary>
@@ -448,7 +448,7 @@ namespace Welreto.Visa
         {
             // Takes the same VisaBufs type as ViFlush to select buffers; size is an unsigned byte
             // count, which VisaSession.SetBufferSize range-checks before casting.
-            get { return Check(new ViSetBufProcedure(Visa32Lib.viSetBuf), new ViSetBufProcedure(Visa64Lib.viSetBuf)); }
+            get { return Pick(new ViSetBufProcedure(Visa32Lib.viSetBuf), new ViSetBufProcedure(Visa64Lib.viSetBuf)); }
         }
 
         /// <summary>
@@ -458,7 +458,7 @@ namespace Welreto.Visa
         {
             // Needs the same handler pointer and userHandle that were given to ViInstallHandler,
             // so the driver can identify which installation to remove.
-            get { return Check(new ViUninstallHandlerProcedure(Visa32Lib.viUninstallHandler), new ViUninstallHandlerProcedure(Visa64Lib.viUninstallHandler)); }
+            get { return Pick(new ViUninstallHandlerProcedure(Visa32Lib.viUninstallHandler), new ViUninstallHandlerProcedure(Visa64Lib.viUninstallHandler)); }
         }
 
         /// <summary>
@@ -469,7 +469,7 @@ namespace Welreto.Visa
             // timeout is an unsigned millisecond count, where InfiniteTimeout (all bits set) waits
             // without limit. The received event type and the occurrence handle come back through
             // the two ref arguments.
-            get { return Check(new ViWaitOnEventProcedure(Visa32Lib.viWaitOnEvent), new ViWaitOnEventProcedure(Visa64Lib.viWaitOnEvent)); }
+            get { return Pick(new ViWaitOnEventProcedure(Visa32Lib.viWaitOnEvent), new ViWaitOnEventProcedure(Visa64Lib.viWaitOnEvent)); }
         }
 
         /// <summary>
@@ -480,7 +480,7 @@ namespace Welreto.Visa
             // Mirrors ViRead: buf must already hold count bytes, and retCount reports how many the
             // driver transferred. VisaSession.Write copies the managed bytes into unmanaged memory
             // before this call.
-            get { return Check(new ViWriteProcedure(Visa32Lib.viWrite), new ViWriteProcedure(Visa64Lib.viWrite)); }
+            get { return Pick(new ViWriteProcedure(Visa32Lib.viWrite), new ViWriteProcedure(Visa64Lib.viWrite)); }
         }
 
         #endregion
