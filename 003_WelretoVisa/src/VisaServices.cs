@@ -29,13 +29,12 @@ namespace Welreto.Visa
         public List<string> FindResources(string expression)
         {
             var resources = new List<string>();
-            var session = new HandleRef();
 
             var ptr = IntPtr.Zero;
             // If opening the manager fails, this throws before any try block, so there is nothing
             // yet to close.
             VisaHelpers.CheckStatus(VisaLib.ViOpenDefaultRM(ref ptr));
-            session = new HandleRef(this, ptr);
+            var session = new HandleRef(this, ptr);
             
             try
             {
