@@ -117,7 +117,7 @@ namespace Welreto.Protocols.Nv40Single
 			// The identification query is sent, and its reply is read through the next '>' and
 			// discarded. This consumes one whole prompt exchange before any further command.
 			Connection.Write(Nv40SingleCodec.BuildCommand(Nv40SingleCommandIdentifier.Identification));
-			ReceiveUntil(Nv40SingleCodec.GreatherThanByte, CommandResponseTimeout);
+			ReceiveUntil(Nv40SingleCodec.GreaterThanByte, CommandResponseTimeout);
 		}
 
 		/// \brief Sets the specified value (0.0 .. 1.0 normalized) as desired output.
@@ -292,7 +292,7 @@ namespace Welreto.Protocols.Nv40Single
 		{
 			Connection.Write(Nv40SingleCodec.BuildCommand(Nv40SingleCommandIdentifier.Identification));
 			// The parse below requires exactly one '>' in the decoded text, with nothing after it.
-			var response = Nv40SingleCodec.TextEncoding.GetString(ReceiveUntil(Nv40SingleCodec.GreatherThanByte, CommandResponseTimeout));
+			var response = Nv40SingleCodec.TextEncoding.GetString(ReceiveUntil(Nv40SingleCodec.GreaterThanByte, CommandResponseTimeout));
 
 			// These defaults only keep the out parameters assigned on the error paths. They are
 			// never returned normally, because an unparsed reply throws below.
@@ -306,7 +306,7 @@ namespace Welreto.Protocols.Nv40Single
 			if (tokens.Length == 2)
 			{
 				identification = tokens[0];
-				tokens = tokens[1].Split(new[] {Nv40SingleCodec.GreatherThanText}, StringSplitOptions.None);
+				tokens = tokens[1].Split(new[] {Nv40SingleCodec.GreaterThanText}, StringSplitOptions.None);
 				// The remainder must hold exactly one '>' and end with it; otherwise parsed stays
 				// false.
 				if (tokens.Length == 2 && tokens[1].Length == 0)
@@ -369,7 +369,7 @@ namespace Welreto.Protocols.Nv40Single
 			// A plain prompt counts as success. Any carriage return in this reply is treated as a
 			// device error report, and the whole text goes to BuildErroneousResponseException,
 			// which reads only its first line.
-			var response = Nv40SingleCodec.TextEncoding.GetString(ReceiveUntil(Nv40SingleCodec.GreatherThanByte, CommandResponseTimeout));
+			var response = Nv40SingleCodec.TextEncoding.GetString(ReceiveUntil(Nv40SingleCodec.GreaterThanByte, CommandResponseTimeout));
 			if (response.Contains(Nv40SingleCodec.CarriageReturnText))
 			{
 				throw BuildErroneousResponseException(response);

@@ -31,13 +31,13 @@ namespace Welreto.Protocols.Nv40Single
 		/// \brief Constant named "DotText".
 		public const String DotText = ".";
 
-		/// \var GreatherThanByte
-		/// \brief Constant named "GreatherThanByte".
-		public const Byte GreatherThanByte = 62;
+		/// \var GreaterThanByte
+		/// \brief Constant named "GreaterThanByte".
+		public const Byte GreaterThanByte = 62;
 
-		/// \var GreatherThanText
-		/// \brief Constant named "GreatherThanText".
-		public const String GreatherThanText = ">";
+		/// \var GreaterThanText
+		/// \brief Constant named "GreaterThanText".
+		public const String GreaterThanText = ">";
 
 		/// \var ParameterLengthMaximum
 		/// \brief Constant named "ParameterLengthMaximum".
