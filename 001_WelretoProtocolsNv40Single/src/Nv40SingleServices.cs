@@ -29,8 +29,7 @@ namespace Welreto.Protocols.Nv40Single
 
 		public SerialConfiguration CreateConfiguration()
 		{
-			var configuration = new SerialConfiguration();
-			return configuration;
+			return new SerialConfiguration();
 		}
 	}
 }
