@@ -11,10 +11,10 @@ namespace Welreto.Protocols.Ddrive
         public const byte BooleanFalse =
             0;
         public const byte BooleanTrue =
-            (byte)1;
+            1;
 
         public const byte CarriageReturnByte =
-            (byte)13; // '\r'
+            13; // '\r'
         public const string CarriageReturnText =
             "\r";
 
@@ -31,9 +31,9 @@ namespace Welreto.Protocols.Ddrive
         /// range of the cycle count.
         /// </summary>
         public const int CyclesInMicrosecondsMaximum =
-            20 * byte.MaxValue;
+            MicrosecondsPerCycle * byte.MaxValue;
         public const int CyclesInMicrosecondsMinimum =
-            20;
+            MicrosecondsPerCycle;
 
         public const NumberStyles FloatStyles =
             NumberStyles.AllowLeadingSign |
@@ -42,7 +42,7 @@ namespace Welreto.Protocols.Ddrive
             NumberStyles.AllowExponent;
 
         public const byte LineFeedByte =
-            (byte)10; // '\n'
+            10; // '\n'
         public const string LineFeedText =
             "\n";
 
@@ -53,24 +53,24 @@ namespace Welreto.Protocols.Ddrive
             ".";
 
         public const byte SlotMaximum =
-            (byte)5;
+            5;
 
         public const byte ExtendedSlotMaximum =
-            (byte)7;
+            7;
 
         public const byte SlotMinimum =
-            (byte)0;
+            0;
 
         public const string SlashText =
             "/";
 
         public const byte SpaceByte =
-            (byte)32; // ' '
+            32; // ' '
         public const string SpaceText =
             " ";
 
         public const byte TabByte =
-            (byte)9; // '\t'
+            9; // '\t'
         public const string TabText =
             "\t";
 
@@ -81,16 +81,16 @@ namespace Welreto.Protocols.Ddrive
             NumberStyles.HexNumber;
 
         public const byte XOffByte =
-            (byte)19;
+            19;
         public const byte XOnByte =
-            (byte)17;
+            17;
 
         // ] const
 
 
         public static int SlotCount
         {
-            get { return (int)SlotMaximum + 1; }
+            get { return SlotMaximum + 1; }
         }
 
         public static readonly CultureInfo Formatter =
@@ -162,7 +162,7 @@ namespace Welreto.Protocols.Ddrive
 
         public static int CyclesToMicroseconds(byte cycles)
         {
-            return (int)cycles * MicrosecondsPerCycle;
+            return cycles * MicrosecondsPerCycle;
         }
 
         /// <summary>

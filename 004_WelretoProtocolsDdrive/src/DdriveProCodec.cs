@@ -8,13 +8,13 @@ namespace Welreto.Protocols.Ddrive
         // [ const
 
         public const byte SlotMaximum =
-            (byte)2;
+            2;
 
         public const byte ExtendedSlotMaximum =
-            (byte)8;
+            8;
 
         public const byte SlotMinimum =
-            (byte)0;
+            0;
 
         public const float FilterMin = 
             0;
@@ -31,7 +31,7 @@ namespace Welreto.Protocols.Ddrive
         public static int SlotCount
         {
             // Slots run from SlotMinimum to SlotMaximum inclusive, which gives 3 slots.
-            get { return (int)SlotMaximum + 1; }
+            get { return SlotMaximum + 1; }
         }
     }
 }
