@@ -13,7 +13,7 @@ namespace Welreto.Protocols.Ddrive
       public DdriveProStandbyException()
       {
          // A distinct HRESULT from the unit-not-present error identifies standby to COM clients.
-         HResult = unchecked((int)0x80040002);
+         HResult = (int)DdriveProHResult.Itf_E_Standby;
       }
 
       // Methods

@@ -34,7 +34,7 @@ namespace Welreto.Protocols.Ddrive
       {
          _slot = slot;
          // Fixed HRESULT lets COM clients tell this error apart.
-         HResult = unchecked((int)0x80040001);
+         HResult = (int)DdriveHResult.Itf_E_UnitNotPresent;
       }
 
       // Methods
