@@ -292,7 +292,7 @@ namespace Welreto.Protocols.Ddrive
       GetStatusBits(slot, out statusBits);
       // Bit 0x80 of the status word marks closed-loop control; a slot that reports not present
       // gives None, which reads as open loop.
-      active = 0 != (0x80 & (int)statusBits);
+      active = 0 != (DdriveStatusBits.ClosedLoopControlled & statusBits);
     }
 
     public
@@ -680,7 +680,7 @@ namespace Welreto.Protocols.Ddrive
       {
         // Bit 0x10000 is set on every parsed status word, so a present channel whose status is
         // zero still differs from None.
-        statusBits = (DdriveStatusBits) (0x10000 | QueryChannelUInt16("stat", slot, DdriveChannelQuery.XOffValueXOnOrXOffChannelNotPresentXOn));
+        statusBits = DdriveStatusBits.SlotEquipped | (DdriveStatusBits) QueryChannelUInt16("stat", slot, DdriveChannelQuery.XOffValueXOnOrXOffChannelNotPresentXOn);
       }
       catch (DdriveUnitNotPresentException)
       {
@@ -758,7 +758,7 @@ namespace Welreto.Protocols.Ddrive
           {
             try
             {
-              statusBitsChunk[i] = (DdriveStatusBits)(0x10000 | DdriveCodec.ParseUInt16(value));
+              statusBitsChunk[i] = DdriveStatusBits.SlotEquipped | (DdriveStatusBits)DdriveCodec.ParseUInt16(value);
             }
             catch (FormatException e)
             {
@@ -908,17 +908,17 @@ namespace Welreto.Protocols.Ddrive
     {
       // Each filter value must fit in 16 bits; the checks all run before anything is sent, so a
       // bad argument changes nothing on the device.
-      if (notchFrequency < 0 || 0xFFFF < notchFrequency)
+      if (notchFrequency < 0 || ushort.MaxValue < notchFrequency)
         throw new ArgumentOutOfRangeException("notchFrequency");
 
       ushort frequency = (ushort)notchFrequency;
 
-      if (notchBandWidth < 0 || 0xFFFF < notchBandWidth)
+      if (notchBandWidth < 0 || ushort.MaxValue < notchBandWidth)
         throw new ArgumentOutOfRangeException("notchBandWidth");
 
       ushort bandWidth = (ushort)notchBandWidth;
 
-      if (lowPassFrequency < 0 || 0xFFFF < lowPassFrequency)
+      if (lowPassFrequency < 0 || ushort.MaxValue < lowPassFrequency)
         throw new ArgumentOutOfRangeException("lowPassFrequency");
 
       ushort lowPass = (ushort)lowPassFrequency;
@@ -1327,7 +1327,7 @@ namespace Welreto.Protocols.Ddrive
             break;
           case "stat":
             slot        = DdriveCodec.ParseUInt8(values[1]);
-            statusBits  = (DdriveStatusBits) (0x10000 | DdriveCodec.ParseUInt16(values[2]));
+            statusBits  = DdriveStatusBits.SlotEquipped | (DdriveStatusBits) DdriveCodec.ParseUInt16(values[2]);
             success     = true;
             OnUpdateStatus(slot, statusBits);
             break;

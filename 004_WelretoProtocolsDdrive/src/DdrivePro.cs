@@ -88,7 +88,7 @@ namespace Welreto.Protocols.Ddrive
                 // Readiness is bit 29 (0x20000000) of the cached device status. That cache changes
                 // only when GetStatus runs or a "status" report is parsed, so a stale value can
                 // let calls through or block them.
-                if ((_Status & 0x20000000u) != 0)
+                if (((DdriveProStatusBits)_Status & DdriveProStatusBits.Device_ready) != 0)
                 { return true; }
                 else
                 { return false; }
@@ -235,7 +235,7 @@ namespace Welreto.Protocols.Ddrive
         {
             // Valid channels are 0, 1 and 2. The lower bound always holds for a byte, so only
             // values above 2 throw.
-            if (slot >= 0 && slot <= 2)
+            if (slot >= DdriveProCodec.SlotMinimum && slot <= DdriveProCodec.SlotMaximum)
             {
                 //all ok
             }
@@ -406,7 +406,7 @@ namespace Welreto.Protocols.Ddrive
             GetActuatorOperatingTime(slot, out hour, out min);
 
             // Whole days as a fraction, e.g. 30 h 30 min gives 1.25 + 0.0208, about 1.271 days.
-            days = ((double)hour / (double)24) + ((double)min / (double)1440);
+            days = ((double)hour / 24) + ((double)min / 1440);
         }
 
         /// <summary>
@@ -699,13 +699,13 @@ namespace Welreto.Protocols.Ddrive
             // Bit 0x4000 of the cached main-controller status gates the front controller query.
             // When it is clear, 0 is reported without asking the device. The cache is refreshed
             // only by GetStatus(Main) or a "status,1,..." report.
-            if ((_StatusMain & 0x4000) == 0x4000)
+            if ((MainStatus & DdriveProMainStatusBits.FCNT_connect) != 0)
             {
                 GetControllerSerialNumber(DriveProController.Front, out frontSerno);
             }
             else { frontSerno = 0; }
             // Bit 0x2000 of the cached main status gates the power controller the same way.
-            if ((_StatusMain & 0x2000) == 0x2000)
+            if ((MainStatus & DdriveProMainStatusBits.NCNT_connect) != 0)
             {
                 GetControllerSerialNumber(DriveProController.Power, out powerSerno);
             }
@@ -743,7 +743,7 @@ namespace Welreto.Protocols.Ddrive
                 string datepart = parts[1];
                 string timepart = parts[2];
                 CultureInfo provider;
-                if ((_Config & 4) == 4)
+                if (((DdriveProConfigBits)_Config & DdriveProConfigBits.timeformat) != 0)
                 { provider = new CultureInfo("en-US"); }
                 else
                 { provider = new CultureInfo("de-DE"); }
@@ -771,7 +771,7 @@ namespace Welreto.Protocols.Ddrive
                 string datepart = parts[1];
                 CultureInfo provider;
 
-                if ((_Config & 4) == 4)
+                if (((DdriveProConfigBits)_Config & DdriveProConfigBits.timeformat) != 0)
                 { provider = new CultureInfo("en-US"); }
                 else
                 { provider = new CultureInfo("de-DE"); }
@@ -798,7 +798,7 @@ namespace Welreto.Protocols.Ddrive
                 string timepart = parts[1];
                 CultureInfo provider;
 
-                if ((_Config & 4) == 4)
+                if (((DdriveProConfigBits)_Config & DdriveProConfigBits.timeformat) != 0)
                 { provider = new CultureInfo("en-US"); }
                 else
                 { provider = new CultureInfo("de-DE"); }
@@ -983,12 +983,12 @@ namespace Welreto.Protocols.Ddrive
 
             // Same presence gates as for serial numbers: 0x4000 for front, 0x2000 for power. Com
             // is always reported as 0 here.
-            if ((_StatusMain & 0x4000) == 0x4000)
+            if ((MainStatus & DdriveProMainStatusBits.FCNT_connect) != 0)
             {
                 GetConfig(DriveProController.Front, out front);
             }
             else { front = 0; }
-            if ((_StatusMain & 0x2000) == 0x2000)
+            if ((MainStatus & DdriveProMainStatusBits.NCNT_connect) != 0)
             {
                 GetConfig(DriveProController.Power, out power);
             }
@@ -1137,8 +1137,7 @@ namespace Welreto.Protocols.Ddrive
             if (isDeviceReady)
             {
                 CheckSlot(ch);
-                // 500000 matches DatarecorderSize.
-                if (len > 500000)
+                if (len > DatarecorderSize)
                 { throw new ArgumentOutOfRangeException("len"); }
 
                 SendLine("recrd," + DdriveCodec.BuildUInt8(ch) + "," + DdriveCodec.BuildUInt32(len) + Endstring);
@@ -2084,7 +2083,7 @@ namespace Welreto.Protocols.Ddrive
         {
             // Without bit 0x4000 in the cached main status, DateTime.MinValue stands for "not
             // queried".
-            if ((_StatusMain & 0x4000) == 0x4000)
+            if ((MainStatus & DdriveProMainStatusBits.FCNT_connect) != 0)
             {
                 GetVersionDate(DriveProController.Front, out datetime);
             }
@@ -2098,7 +2097,7 @@ namespace Welreto.Protocols.Ddrive
         {
             // Without bit 0x2000 in the cached main status, DateTime.MinValue stands for "not
             // queried".
-            if ((_StatusMain & 0x2000) == 0x2000)
+            if ((MainStatus & DdriveProMainStatusBits.NCNT_connect) != 0)
             {
                 GetVersionDate(DriveProController.Power, out datetime);
             }
@@ -2163,11 +2162,11 @@ namespace Welreto.Protocols.Ddrive
             // line ends.
             switch (byteToTest)
             {
-                case 0x0A:      //New line
-                case 0x0D:      //Carriage return
+                case DdriveCodec.LineFeedByte:
+                case DdriveCodec.CarriageReturnByte:
                     return false;
                 default:
-                    return (byteToTest < 0x20);
+                    return (byteToTest < DdriveCodec.SpaceByte);
             }
         }
 
@@ -2533,7 +2532,7 @@ namespace Welreto.Protocols.Ddrive
         {
             string resp = "";
             CheckSlot(slot);
-            string ending = "," + DdriveCodec.BuildUInt8(slot) + Endstring + "";
+            string ending = "," + DdriveCodec.BuildUInt8(slot) + Endstring;
             string parameters = id + ending;
             response = SendCommandRecieveResponse(parameters, false);
 
@@ -2656,7 +2655,7 @@ namespace Welreto.Protocols.Ddrive
             string resp = "";
 
             // The controller ID is written as a byte, e.g. Communication becomes "status,16\r\n".
-            string ending = "," + DdriveCodec.BuildUInt8((byte)xcnt) + Endstring + "";
+            string ending = "," + DdriveCodec.BuildUInt8((byte)xcnt) + Endstring;
             string parameters = id + ending;
             try
             {
@@ -3124,7 +3123,7 @@ namespace Welreto.Protocols.Ddrive
             GetConfig(out config);
 
             // Config bit 2 selects month/day/year; otherwise day.month.year is sent.
-            if ((_Config & 4) == 4)
+            if (((DdriveProConfigBits)_Config & DdriveProConfigBits.timeformat) != 0)
             {
                 // In a custom format "/" is the current culture's date separator. Replacing '.'
                 // restores slashes when that culture uses dots. Example: 3 April 2024 14:05:09
@@ -3160,7 +3159,7 @@ namespace Welreto.Protocols.Ddrive
 
             GetConfig(out config);
 
-            if ((_Config & 4) == 4)
+            if (((DdriveProConfigBits)_Config & DdriveProConfigBits.timeformat) != 0)
             { provider = new CultureInfo("en-US"); }
             else
             { provider = new CultureInfo("de-DE"); }
@@ -3319,33 +3318,27 @@ namespace Welreto.Protocols.Ddrive
         {
             // Each frequency must lie in 0 to 20000 inclusive. This is checked before readiness,
             // so a bad value throws even when the device is not ready.
-            if (notchf < 0f || 20000f < notchf)
+            if (notchf < DdriveProCodec.FilterMin || DdriveProCodec.FilterMax < notchf)
             {
                 throw new ArgumentOutOfRangeException("notchf");
             }
 
-            float ftemp1 = notchf;
-
-            if (notchb < 0f || 20000f < notchb)
+            if (notchb < DdriveProCodec.FilterMin || DdriveProCodec.FilterMax < notchb)
             {
                 throw new ArgumentOutOfRangeException("notchb");
             }
 
-            float ftemp2 = notchb;
-
-            if (lpf < 0f || 20000f < lpf)
+            if (lpf < DdriveProCodec.FilterMin || DdriveProCodec.FilterMax < lpf)
             {
                 throw new ArgumentOutOfRangeException("lpf");
             }
 
-            float ftemp3 = lpf;
-
 
             if (isDeviceReady)
             {
-                ChangeChannelFloat32("notchf", slot, ftemp1);
-                ChangeChannelFloat32("notchb", slot, ftemp2);
-                ChangeChannelFloat32("lpf", slot, ftemp3);
+                ChangeChannelFloat32("notchf", slot, notchf);
+                ChangeChannelFloat32("notchb", slot, notchb);
+                ChangeChannelFloat32("lpf", slot, lpf);
                 return;
             }
             else
