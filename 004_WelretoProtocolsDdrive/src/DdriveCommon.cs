@@ -146,7 +146,7 @@ namespace Welreto.Protocols.Ddrive
             
             // The device lists its commands separated by CR and spaces, and empty entries are
             // dropped.
-            string[] scruffyCommandList =
+            commandList =
                 response.Split(
                     new string[]
                     {
@@ -154,7 +154,6 @@ namespace Welreto.Protocols.Ddrive
                         DdriveCodec.SpaceText
                     },
                     StringSplitOptions.RemoveEmptyEntries);
-            commandList = scruffyCommandList;
         }
 
         public virtual void GetIdentification(out string identification)
