@@ -2268,63 +2268,63 @@ namespace Welreto.Protocols.Ddrive
                         case "cerror":
                             // Unlike the two-field form, per-controller command errors are only
                             // cached and never thrown.
-                            if (parts[1].Equals(DdriveCodec.BuildUInt16(1)))
+                            if (parts[1].Equals(DdriveCodec.BuildUInt16((ushort)DriveProController.Main)))
                             {
                                 _CErrorMain = DdriveCodec.ParseUInt16(parts[2]);
                             }
-                            if (parts[1].Equals(DdriveCodec.BuildUInt16(2)))
+                            if (parts[1].Equals(DdriveCodec.BuildUInt16((ushort)DriveProController.Power)))
                             {
                                 _CErrorPower = DdriveCodec.ParseUInt16(parts[2]);
                             }
-                            if (parts[1].Equals(DdriveCodec.BuildUInt16(4)))
+                            if (parts[1].Equals(DdriveCodec.BuildUInt16((ushort)DriveProController.Front)))
                             {
                                 _CErrorFront = DdriveCodec.ParseUInt16(parts[2]);
                             }
-                            if (parts[1].Equals(DdriveCodec.BuildUInt16(16)))
+                            if (parts[1].Equals(DdriveCodec.BuildUInt16((ushort)DriveProController.Communication)))
                             {
                                 _CErrorCom = DdriveCodec.ParseUInt16(parts[2]);
                             }
                             break;
                         case "status":
-                            if (parts[1].Equals(DdriveCodec.BuildUInt16(1)))
+                            if (parts[1].Equals(DdriveCodec.BuildUInt16((ushort)DriveProController.Main)))
                             {
                                 _StatusMain = DdriveCodec.ParseUInt16(parts[2]);
                             }
-                            if (parts[1].Equals(DdriveCodec.BuildUInt16(4)))
+                            if (parts[1].Equals(DdriveCodec.BuildUInt16((ushort)DriveProController.Front)))
                             {
                                 _StatusFront = DdriveCodec.ParseUInt16(parts[2]);
                             }
-                            if (parts[1].Equals(DdriveCodec.BuildUInt16(16)))
+                            if (parts[1].Equals(DdriveCodec.BuildUInt16((ushort)DriveProController.Communication)))
                             {
                                 _StatusCom = DdriveCodec.ParseUInt16(parts[2]);
                             }
-                            if (parts[1].Equals(DdriveCodec.BuildUInt16(2)))
+                            if (parts[1].Equals(DdriveCodec.BuildUInt16((ushort)DriveProController.Power)))
                             {
                                 _StatusPower = DdriveCodec.ParseUInt16(parts[2]);
                             }
-                            if (parts[1].Equals(DdriveCodec.BuildUInt16(8)))
+                            if (parts[1].Equals(DdriveCodec.BuildUInt16((ushort)DriveProController.Display)))
                             {
                                 _StatusDisplay = DdriveCodec.ParseUInt16(parts[2]);
                             }
                             break;
                         case "config":
-                            if (parts[1].Equals(DdriveCodec.BuildUInt16(1)))
+                            if (parts[1].Equals(DdriveCodec.BuildUInt16((ushort)DriveProController.Main)))
                             {
                                 _ConfigMain = DdriveCodec.ParseUInt16(parts[2]);
                             }
-                            if (parts[1].Equals(DdriveCodec.BuildUInt16(4)))
+                            if (parts[1].Equals(DdriveCodec.BuildUInt16((ushort)DriveProController.Front)))
                             {
                                 _ConfigFront = DdriveCodec.ParseUInt16(parts[2]);
                             }
-                            if (parts[1].Equals(DdriveCodec.BuildUInt16(16)))
+                            if (parts[1].Equals(DdriveCodec.BuildUInt16((ushort)DriveProController.Communication)))
                             {
                                 _ConfigCom = DdriveCodec.ParseUInt16(parts[2]);
                             }
-                            if (parts[1].Equals(DdriveCodec.BuildUInt16(2)))
+                            if (parts[1].Equals(DdriveCodec.BuildUInt16((ushort)DriveProController.Power)))
                             {
                                 _ConfigPower = DdriveCodec.ParseUInt16(parts[2]);
                             }
-                            if (parts[1].Equals(DdriveCodec.BuildUInt16(8)))
+                            if (parts[1].Equals(DdriveCodec.BuildUInt16((ushort)DriveProController.Display)))
                             {
                                 _ConfigDisplay = DdriveCodec.ParseUInt16(parts[2]);
                             }
@@ -2344,19 +2344,19 @@ namespace Welreto.Protocols.Ddrive
                     {
 
                         case "cerror":
-                            if (parts[1].Equals(DdriveCodec.BuildUInt16(1)))
+                            if (parts[1].Equals(DdriveCodec.BuildUInt16((ushort)DriveProController.Main)))
                             {
                                 _CErrorMain = DdriveCodec.ParseUInt16(parts[2]);
                             }
-                            if (parts[1].Equals(DdriveCodec.BuildUInt16(4)))
+                            if (parts[1].Equals(DdriveCodec.BuildUInt16((ushort)DriveProController.Front)))
                             {
                                 _CErrorFront = DdriveCodec.ParseUInt16(parts[2]);
                             }
-                            if (parts[1].Equals(DdriveCodec.BuildUInt16(16)))
+                            if (parts[1].Equals(DdriveCodec.BuildUInt16((ushort)DriveProController.Communication)))
                             {
                                 _CErrorCom = DdriveCodec.ParseUInt16(parts[2]);
                             }
-                            if (parts[1].Equals(DdriveCodec.BuildUInt16(2)))
+                            if (parts[1].Equals(DdriveCodec.BuildUInt16((ushort)DriveProController.Power)))
                             {
                                 _CErrorPower = DdriveCodec.ParseUInt16(parts[2]);
                             }
