@@ -13,11 +13,6 @@ namespace Welreto.Protocols.Ddrive
     private const string ServiceMode = "*SetA";
     private const string ReadMemoryBlockCmd = "rdmb";
 
-    private const byte XOn            = 0x11;
-    private const byte XOff           = 0x13;
-    private const byte LineFeed       = 0x0A;
-    private const byte CarriageReturn = 0x0D;
-
     public override string ExpectedIdentification
     {
       get
@@ -215,19 +210,19 @@ namespace Welreto.Protocols.Ddrive
           TimeSpan timeout    = DdriveCommon.CommandStartTimeout;
           // Everything before XOff is echo or unsolicited reports and is handed to the report
           // parser, so that cyclic data is not lost while waiting.
-          byte[] bytes        = ReceiveUntil(XOff, timeout);
+          byte[] bytes        = ReceiveUntil(DdriveCodec.XOffByte, timeout);
           string echo         = DdriveCodec.TextEncoding.GetString(bytes);
           ParseReportChunk(echo);
 
           // Slot 7 ends its reply with XOn, while the other slots end theirs with a line feed.
           if (slot == 7)  //EDS control
           {
-            bytes    = ReceiveUntil(XOn, DdriveCommon.CommandResponseTimeout);
+            bytes    = ReceiveUntil(DdriveCodec.XOnByte, DdriveCommon.CommandResponseTimeout);
             response = DdriveCodec.TextEncoding.GetString(bytes);
           }
           else
           {
-            bytes    = ReceiveUntil(LineFeed, DdriveCommon.CommandResponseTimeout);
+            bytes    = ReceiveUntil(DdriveCodec.LineFeedByte, DdriveCommon.CommandResponseTimeout);
             response = DdriveCodec.TextEncoding.GetString(bytes);
           }
           // Splitting on "," and "\r" must yield 4 pieces, and the value sits at index 2; other
@@ -863,7 +858,7 @@ namespace Welreto.Protocols.Ddrive
         // One empty command is sent, then the code waits for XOn within start plus response
         // timeouts, so the device is idle before the next command.
         TimeSpan timeout = DdriveCommon.CommandStartTimeout + DdriveCommon.CommandResponseTimeout;
-        ReceiveUntil(XOn, timeout);
+        ReceiveUntil(DdriveCodec.XOnByte, timeout);
       }
     }
 
@@ -1580,7 +1575,7 @@ namespace Welreto.Protocols.Ddrive
       // non-matching line.
       while (success)
       {
-        byte[] bytes = ReceiveUntil(CarriageReturn, timeout);
+        byte[] bytes = ReceiveUntil(DdriveCodec.CarriageReturnByte, timeout);
         response = DdriveCodec.TextEncoding.GetString(bytes);
 
         if (TryMatchChannelValue(response, id, slot, out value))
